@@ -1,0 +1,22 @@
+using System.Security.Principal;
+
+namespace Common.Helpers
+{
+    public sealed class WindowsUsersHelper
+    {
+        #region Methods
+
+        /// <summary>
+        /// Reads the owner SID of the current token; the identity is disposed before returning.
+        /// </summary>
+        public static string GetCurrenUserSid()
+        {
+            using (WindowsIdentity identity = WindowsIdentity.GetCurrent())
+            {
+                return identity.Owner.Value;
+            }
+        }
+
+        #endregion
+    }
+}
