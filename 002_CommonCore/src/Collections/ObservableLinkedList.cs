@@ -120,9 +120,9 @@ namespace Common.Core.Collections
         /// </returns>
         public LinkedListNode<T> AddAfter(LinkedListNode<T> prevNode, T value)
         {
-            // Add events carry no item or index, so listeners must reread the whole list.
+            // Add and Remove events carry the item but no index.
             LinkedListNode<T> nextNode = mUnderLyingLinkedList.AddAfter(prevNode, value);
-            this.RaiseNotifyCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add));
+            this.RaiseNotifyCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, value));
             return nextNode;
         }
 
@@ -140,7 +140,7 @@ namespace Common.Core.Collections
             // A node that already belongs to a list makes the inner list throw before any event is
             // raised.
             this.mUnderLyingLinkedList.AddAfter(node, newNode);
-            this.RaiseNotifyCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add));
+            this.RaiseNotifyCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, newNode.Value));
         }
 
         /// <summary>
@@ -158,7 +158,7 @@ namespace Common.Core.Collections
         public LinkedListNode<T> AddBefore(LinkedListNode<T> node, T value)
         {
             LinkedListNode<T> newNode = this.mUnderLyingLinkedList.AddBefore(node, value);
-            this.RaiseNotifyCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add));
+            this.RaiseNotifyCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, value));
             return newNode;
         }
 
@@ -174,7 +174,7 @@ namespace Common.Core.Collections
         public void AddBefore(LinkedListNode<T> node, LinkedListNode<T> newNode)
         {
             this.mUnderLyingLinkedList.AddBefore(node, newNode);
-            this.RaiseNotifyCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add));
+            this.RaiseNotifyCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, newNode.Value));
         }
 
         /// <summary>
@@ -189,7 +189,7 @@ namespace Common.Core.Collections
         public LinkedListNode<T> AddFirst(T value)
         {
             LinkedListNode<T> newNode = this.mUnderLyingLinkedList.AddFirst(value);
-            this.RaiseNotifyCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add));
+            this.RaiseNotifyCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, value));
             return newNode;
         }
 
@@ -204,7 +204,7 @@ namespace Common.Core.Collections
             // The node must not already belong to a list, or the inner list throws and no event
             // fires.
             this.mUnderLyingLinkedList.AddFirst(node);
-            this.RaiseNotifyCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add));
+            this.RaiseNotifyCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, node.Value));
         }
 
         /// <summary>
@@ -219,7 +219,7 @@ namespace Common.Core.Collections
         public LinkedListNode<T> AddLast(T value)
         {
             LinkedListNode<T> newNode = this.mUnderLyingLinkedList.AddLast(value);
-            this.RaiseNotifyCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add));
+            this.RaiseNotifyCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, value));
             return newNode;
         }
 
@@ -232,7 +232,7 @@ namespace Common.Core.Collections
         public void AddLast(LinkedListNode<T> node)
         {
             this.mUnderLyingLinkedList.AddLast(node);
-            this.RaiseNotifyCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add));
+            this.RaiseNotifyCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, node.Value));
         }
 
         /// <summary>
@@ -240,11 +240,10 @@ namespace Common.Core.Collections
         /// </summary>
         public void Clear()
         {
-            // Clear reports Remove with no items, where the other observable lists here report
-            // Reset.
+            // Clear reports Reset, like the other observable lists here.
             this.mUnderLyingLinkedList.Clear();
             this.RaiseNotifyCollectionChanged(
-                new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove));
+                new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
         /// <summary>
@@ -335,7 +334,7 @@ namespace Common.Core.Collections
         {
             // Remove is reported even when the value was absent and nothing changed.
             bool res = mUnderLyingLinkedList.Remove(value);
-            RaiseNotifyCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove));
+            RaiseNotifyCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, value));
             return res;
         }
 
@@ -349,7 +348,7 @@ namespace Common.Core.Collections
         {
             // A node from another list makes the inner list throw, so no event is raised.
             this.mUnderLyingLinkedList.Remove(node);
-            this.RaiseNotifyCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove));
+            this.RaiseNotifyCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, node.Value));
         }
 
         /// <summary>
@@ -358,9 +357,10 @@ namespace Common.Core.Collections
         public void RemoveFirst()
         {
             // An empty list makes the inner list throw before the event is raised.
+            LinkedListNode<T> node = this.mUnderLyingLinkedList.First;
             this.mUnderLyingLinkedList.RemoveFirst();
             this.RaiseNotifyCollectionChanged(
-                new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove));
+                new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, node.Value));
         }
 
         /// <summary>
@@ -368,9 +368,10 @@ namespace Common.Core.Collections
         /// </summary>
         public void RemoveLast()
         {
+            LinkedListNode<T> node = this.mUnderLyingLinkedList.Last;
             this.mUnderLyingLinkedList.RemoveLast();
             this.RaiseNotifyCollectionChanged(
-                new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove));
+                new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, node.Value));
         }
 
         #endregion

@@ -48,7 +48,7 @@ namespace Common.Core.Collections
                                 // A handler off its own thread gets a queued Reset instead of the
                                 // real change, because the list may have changed by the time it
                                 // runs.
-                                dispatcher.BeginInvoke(action = () => notifyCollectionChangedEventHandler(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset)), DispatcherPriority.DataBind);
+                                dispatcher.BeginInvoke(DispatcherPriority.DataBind, action = () => notifyCollectionChangedEventHandler(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset)));
                                 continue;
                             }
                         }

@@ -47,7 +47,7 @@ namespace Common.Core.Collections
                             {
                                 // The queued handler gets Reset, not the real event, because
                                 // indexes may be stale by the time it runs.
-                                dispatcher.BeginInvoke(action = () => notifyCollectionChangedEventHandler(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset)), DispatcherPriority.DataBind);
+                                dispatcher.BeginInvoke(DispatcherPriority.DataBind, action = () => notifyCollectionChangedEventHandler(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset)));
                                 continue;
                             }
                         }

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Common.Core.Logging;
 using Xunit;
 
-namespace FolderColorPicker.Tests
+namespace FolderColorPicker.Tests.Core
 {
     public class LoggerTests
     {

@@ -1,0 +1,41 @@
+namespace Common.Core.Comparison
+{
+    /// <summary>
+    /// Holds when both expressions hold for the same values; the right one is not asked when the
+    /// left one fails. Built by the &amp; operator of the expressions.
+    /// </summary>
+    public class AndCompareExpression : CompareExpression
+    {
+        #region Fields
+
+        private readonly CompareExpression left;
+
+        private readonly CompareExpression right;
+
+        #endregion
+
+        #region Constructors and Destructors
+
+        public AndCompareExpression(CompareExpression left, CompareExpression right)
+        {
+            this.left = left;
+            this.right = right;
+        }
+
+        #endregion
+
+        #region Public Methods and Operators
+
+        public static AndCompareExpression operator &(AndCompareExpression left, CompareExpression right)
+        {
+            return new AndCompareExpression(left, right);
+        }
+
+        public override bool Compare(Transformer lazyValuesGetter)
+        {
+            return this.left.Compare(lazyValuesGetter) && this.right.Compare(lazyValuesGetter);
+        }
+
+        #endregion
+    }
+}
