@@ -14,6 +14,26 @@ namespace Licensing
     /// </summary>
     public class CustomerInfo : CustomerInfo2
     {
+        public string CustomerToken { get; set; }
+
+        public string CustomerFirstName { get; set; }
+
+        public string CustomerLastName { get; set; }
+
+        public string PaymentProvider { get; set; }
+
+        public string BundleId { get; set; }
+
+        public string LicenseType { get; set; }
+
+        public string LicenseExpiration { get; set; }
+
+        /// <summary>
+        /// Upgrade type offered by the service (actions.upgrade.type), 0 when none.
+        /// </summary>
+        public int UpgradeAction { get; set; }
+
+        public string UpgradeRedirectLink { get; set; }
     }
 
     /// <summary>
@@ -493,6 +513,13 @@ namespace Licensing
 
                 return machineId;
             }
+        }
+        /// <summary>
+        /// The id sent to the service: InstallKeyId, or AppGuidId when it is null (the activator's choice).
+        /// </summary>
+        public string Id
+        {
+            get { return InstallKeyId ?? AppGuidId; }
         }
         #endregion
 

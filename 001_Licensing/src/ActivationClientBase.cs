@@ -9,7 +9,6 @@ namespace Licensing
 {
     public abstract class ActivationClientBase : LicenseClientBase
     {
-        private LicenseSettings license;
         public event Action<ApiException> ErrorOccurred;
         public event Action<ActivationResultArgs> ResultReceived;
 
@@ -17,7 +16,7 @@ namespace Licensing
         {
         }
 
-        public virtual LicenseSettings GetLicenseSettings(bool loadAccount = true)
+        public virtual LicenseDocument GetLicenseSettings(bool loadAccount = true)
         {
             // Locking on the instance serialises settings loads with Activate on the same object.
             lock (this)
@@ -43,18 +42,6 @@ namespace Licensing
             }
         }
 
-        protected ActivationRequest BuildRequest()
-        {
-            var activationBody = new ActivationRequest()
-            {
-                Customer = license.Metadata,
-                Serials = new SerialEntry[license.LicenseList.Length]
-            };
-            for (var i = 0; i < license.LicenseList.Length; ++i)
-                activationBody.Serials[i] = license.LicenseList[i].Metadata;
-            return activationBody;
-        }
-
         private PostRequest PrepareRestApiRequest(ActivationRequest activationBody)
         {
             if (activationBody == null)
@@ -66,12 +53,12 @@ namespace Licensing
                 try
                 {
                     var json = BuildRequestJson(activationBody);
-                    request = new PostRequest(BASE_URL + "/" + API_VERSION + "/" + APP_MODULE + "/subscription/upgrade")
+                    request = new PostRequest(TargetDomain + "/" + ApiVersion + "/" + AppId + "/subscription/upgrade")
                     {
-                        UserAgent = USER_AGENT,
+                        UserAgent = RequestUserAgent,
                         ContentType = "application/json"
                     };
-                    request.Headers.Add("Authorization", authorization);
+                    request.Headers.Add("Authorization", AuthorizationHeader);
                     request.Data = Encoding.UTF8.GetBytes(json);
                     return request;
                 }
@@ -82,40 +69,6 @@ namespace Licensing
         }
 
 
-        protected string BuildRequestJson(ActivationRequest activationBody)
-        {
-            if (activationBody == null)
-                return null;
-            var customer = activationBody.Customer;
-            var customerJson = "{\"customerID\":\"" + customer?.CustomerId + "\",\"customerEmail\":\"" + customer?.CustomerEmail + "\",\"customerToken\":\"" + customer?.CustomerToken + "\",\"hardwareID\":\"" + HardwareId.Id + "\"}";
-            // Encrypted output is URL-encoded before being placed inside a JSON string literal.
-            var encodedString = HttpUtility.UrlEncode(Encrypt(customerJson, "CUSTOMER_DATA_KEY_PLACEHOLDER"));
-
-            var body = "{\"customer\":\"" + encodedString + "\",";
-            body += "\"licenses\":[";
-            foreach (var serial in activationBody.Serials)
-            {
-                var serialStr = "{{\"serial\":\"{0}\",\"randomValue\":\"{1}\"}}";
-                // A 64-character random value with no required symbols is added to each entry. It
-                // makes the encrypted serial data differ on every request, even for the same
-                // serial.
-                var rv = System.Web.Security.Membership.GeneratePassword(64, 0);
-                serialStr = string.Format(serialStr, serial.Serial, rv);
-                // Each serial is encrypted with its own bundle id as the key. The bundle id is
-                // also sent in clear so the receiver can pick the key.
-                var enc = Encrypt(serialStr, serial.Bundle);
-
-                var encStr = "\"bundle_id\":\"" + serial.Bundle + "\", \"data\":\"" + HttpUtility.UrlEncode(enc) + "\"";
-                body += "{" + encStr + "},";
-            }
-            // This drops the trailing comma after the last entry. With no serials the body ends in
-            // "[" and is left as is, giving an empty licenses array.
-            if (body.EndsWith(","))
-                body = body.Substring(0, body.Length - 1);
-            body += "]}";
-            return body;
-        }
-
         protected void SendActivation(ActivationRequest activationBody)
         {
             if (activationBody == null) return;
@@ -125,20 +78,20 @@ namespace Licensing
             {
                 // Handlers are attached before Send so that a reply arriving during Send is not
                 // missed.
-                request.OnSensibleResponse += ExtractGotResponse;
-                request.OnFailed += OnRequestFailed;
+                request.SuccessDelegate += ExtractGotResponse;
+                request.FailedDelegate += OnRequestFailed;
                 try
                 {
-                    request.Send();
+                    request.ExecuteRequest();
                 }
                 catch (Exception e)
                 {
                     // Exceptions thrown by Send itself are raised through the same error event as
                     // failed requests.
-                    NotifyActivationFailed(new ApiException(e.Message));
+                    SendLicenseActivationParseFail(new ApiException(e.Message));
                 }
             }
-            else NotifyActivationFailed(new ApiException("Request is empty."));
+            else SendLicenseActivationParseFail(new ApiException("Request is empty."));
         }
 
         private void ExtractGotResponseInternal(System.IO.Stream stream, string message, HttpStatusCode statusCode, Action<ActivationResultArgs> onSuccess, Action<ApiException> onFail)
@@ -158,7 +111,7 @@ namespace Licensing
             // reported from the generic result, message and details fields.
             if (statusCode == HttpStatusCode.Accepted)
             {
-                ActivationResultArgs result = response.ShiningResponse;
+                ActivationResultArgs result = (ActivationResultArgs)response.ShiningResponse;
                 // Result 1 is the only success value. Every other result goes to the error path
                 // with the service's error code and text.
                 if (result.Result == 1)
@@ -184,16 +137,6 @@ namespace Licensing
             }
         }
 
-        protected void LoadLicenseSettings(bool force = false)
-        {
-            // A cached license is kept unless a reload is forced. A failed load clears
-            // licenseLoaded, so the next call tries again.
-            if (!force && licenseLoaded)
-                return;
-            license = SettingsStore.LoadSettings(typeof(LicenseSettings), null) as LicenseSettings;
-            licenseLoaded = license != null;
-        }
-
         private void ExtractGotResponse(System.IO.Stream stream, string message, HttpStatusCode statusCode)
         {
             // Successes surface through ResultReceived and failures through ErrorOccurred.
@@ -202,7 +145,7 @@ namespace Licensing
 
         private void OnRequestFailed(Exception e)
         {
-            NotifyActivationFailed(new ApiException(e));
+            SendLicenseActivationParseFail(new ApiException(e));
         }
         private static ApiResponse ExtractResponse(string message, HttpStatusCode code)
         {
@@ -236,6 +179,11 @@ namespace Licensing
             var shMsg = decodedResponse["shining_message"];
             if (shMsg.ContainsKey("result"))
                 success.Result = shMsg["result"];
+            int errorCode = -1;
+            if (shMsg.ContainsKey("errorCode") && int.TryParse((string)shMsg["errorCode"]?.ToString(), out errorCode))
+                success.ErrorCode = errorCode;
+            if (shMsg.ContainsKey("errorMessage"))
+                success.ErrorMessage = shMsg["errorMessage"]?.ToString();
             // The base64 payload is decoded only when the result is 1. Decode or deserialize
             // failures are swallowed, which leaves ActivationInput null on an otherwise successful
             // result.
@@ -248,7 +196,7 @@ namespace Licensing
                         var data = Convert.FromBase64String(msg);
                         var decoded = Encoding.UTF8.GetString(data);
                         var js1 = new JavaScriptSerializer();
-                        var val = js1.Deserialize<ActivationInput>(decoded);
+                        var val = js1.Deserialize<LicenseResponse>(decoded);
                         success.ActivationInput = val;
                     }
                     catch (Exception)

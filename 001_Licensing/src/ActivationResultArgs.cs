@@ -3,13 +3,13 @@ namespace Licensing {
   /// Adds the user's activation input to the fields inherited from ResponseBase.
   /// </summary>
   public class ActivationResultArgs:ResponseBase {
-    private ActivationInput activationInput;
+    private LicenseResponse activationInput;
     public ActivationResultArgs() {
     }
     /// <summary>
     /// Null until assigned; the setter stores the given reference without copying.
     /// </summary>
-    public ActivationInput ActivationInput {
+    public LicenseResponse ActivationInput {
       get {
         return activationInput;
       }

@@ -93,12 +93,12 @@ namespace Licensing
 
     public class FeedHolder
     {
-        private RssFeed _Feed;
-        public FeedHolder(RssFeed feed)
+        private AppcastItem _Feed;
+        public FeedHolder(AppcastItem feed)
         {
             Feed = feed;
         }
-        public RssFeed Feed
+        public AppcastItem Feed
         {
             get
             {
@@ -113,7 +113,7 @@ namespace Licensing
     public class UpdateResult
     {
         private UpdateReason reason;
-        private RssFeed _FinalUpdateRss;
+        private AppcastItem _FinalUpdateRss;
         private Exception _Error;
         public enum UpdateReason
         {
@@ -129,7 +129,7 @@ namespace Licensing
             Error = error;
             }
 
-        public UpdateResult(RssFeed finalUpdateRss)
+        public UpdateResult(AppcastItem finalUpdateRss)
             {
             Reason = UpdateReason.Finished;
             FinalUpdateRss = finalUpdateRss;
@@ -145,7 +145,7 @@ namespace Licensing
                 reason = value;
             }
         }
-        public RssFeed FinalUpdateRss
+        public AppcastItem FinalUpdateRss
         {
             get
             {

@@ -96,10 +96,10 @@ namespace Licensing
 
                     aHttpPostClient.Headers.Add("Authorization", ProductId);
                     aHttpPostClient.Data = Encoding.UTF8.GetBytes(aRequestBody);
-                    aHttpPostClient.PostResultReceived += HandleTrialRequestResponse;
-                    aHttpPostClient.ExceptionOccurred += HandleTrialRequestException;
+                    aHttpPostClient.SuccessDelegate += HandleTrialRequestResponse;
+                    aHttpPostClient.FailedDelegate += HandleTrialRequestException;
 
-                    aHttpPostClient.Post();
+                    aHttpPostClient.ExecuteRequest();
                 }
                 catch (Exception ex)
                 {
@@ -237,10 +237,10 @@ namespace Licensing
 
                     aHttpPostClient.Headers.Add("Authorization", ProductId);
                     aHttpPostClient.Data = Encoding.UTF8.GetBytes(aRequestBody);
-                    aHttpPostClient.PostResultReceived += HandleWebServiceResponse;
-                    aHttpPostClient.ExceptionOccurred += HandleWebServiceException;
+                    aHttpPostClient.SuccessDelegate += HandleWebServiceResponse;
+                    aHttpPostClient.FailedDelegate += HandleWebServiceException;
 
-                    aHttpPostClient.Post();
+                    aHttpPostClient.ExecuteRequest();
                 }
                 catch (Exception ex)
                 {

@@ -11,7 +11,7 @@ namespace Licensing
 	/// <summary>
 	/// Requests customer and license information from the licensing service.
 	/// </summary>
-	public abstract class UserInfoClient : ApiClientBase
+	public abstract class UserInfoClient : LicenseClientBase
 	{
 		/// <summary>
 		/// UserInfoClient
@@ -40,13 +40,13 @@ namespace Licensing
 			// works because Monitor locks are reentrant on the same thread.
 			lock (this)
 			{
-				SetInProgress(true);
-				if (!CanProceed)
+				LoadLicenseSettings(true);
+				if (!licenseLoaded)
 				{
 					return;
 				}
 
-				SendRequest(CreateActivationRequest());
+				SendRequest(BuildRequest());
 			}
 		}
 
@@ -101,7 +101,7 @@ namespace Licensing
 
 				try
 				{
-					var clientData = DromClientData(data);
+					var clientData = BuildRequestJson(data);
 					request = new PostRequest($"{TargetDomain}/{ApiVersion}/{AppId}/customer/info")
 					{
 						UserAgent = RequestUserAgent,
@@ -143,7 +143,7 @@ namespace Licensing
 			// 200, is reported through the service-level result, message and details fields.
 			if (status == HttpStatusCode.Accepted)
 			{
-				var shiningResponse = applicationMessage.ShiningResponse;
+				var shiningResponse = (ShiningResponse)applicationMessage.ShiningResponse;
 				// A result of 1 is the only success value, and it matches the check that decided
 				// whether the message block was parsed at all.
 				if (shiningResponse.Result == 1)
@@ -232,6 +232,17 @@ namespace Licensing
 				// The value is assigned dynamically as the serializer produced it. A JSON integer
 				// comes back as an int, so the comparison with 1 works directly.
 				shiningResponse.Result = shiningMessage["result"];
+			}
+
+			int errorCode = -1;
+			if (shiningMessage.ContainsKey("errorCode") && int.TryParse((string)shiningMessage["errorCode"]?.ToString(), out errorCode))
+			{
+				shiningResponse.ErrorCode = errorCode;
+			}
+
+			if (shiningMessage.ContainsKey("errorMessage"))
+			{
+				shiningResponse.ErrorMessage = shiningMessage["errorMessage"]?.ToString();
 			}
 
 			var messageExists = shiningMessage.ContainsKey("message");

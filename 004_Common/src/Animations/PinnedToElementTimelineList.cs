@@ -522,7 +522,7 @@ namespace Common.Animations
             return EasingRenderTranslationSlideTo(duration, x, y, uniformEasingFunction, uniformEasingFunction, fillBehavior);
         }
 
-        public PinnedToElementTimelineList EasingRenderTranslationSlideTo(int milisecondsDuration, double? x = null, double? y = null, IEasingFunction xEasingFunction = null, IEasingFunction yEasingFunction = null, FillBehavior fillBehavior = FillBehavior.HoldEnd)
+        public PinnedToElementTimelineList EasingRenderTranslationSlideTo(int milisecondsDuration, double? x, double? y, IEasingFunction xEasingFunction, IEasingFunction yEasingFunction, FillBehavior fillBehavior = FillBehavior.HoldEnd)
         {
             return EasingRenderTranslationSlideTo(new Duration(TimeSpan.FromMilliseconds(milisecondsDuration)), x, y, xEasingFunction, yEasingFunction, fillBehavior);
         }
@@ -531,7 +531,7 @@ namespace Common.Animations
         /// Key-frame version of LinearRenderTranslationSlideTo, with a separate optional easing for
         /// each axis. Name lookup and registration follow the same rules.
         /// </summary>
-        public PinnedToElementTimelineList EasingRenderTranslationSlideTo(Duration duration, double? x = null, double? y = null, IEasingFunction xEasingFunction = null, IEasingFunction yEasingFunction = null, FillBehavior fillBehavior = FillBehavior.HoldEnd)
+        public PinnedToElementTimelineList EasingRenderTranslationSlideTo(Duration duration, double? x, double? y, IEasingFunction xEasingFunction, IEasingFunction yEasingFunction, FillBehavior fillBehavior = FillBehavior.HoldEnd)
         {
             if (x != null || y != null)
             {

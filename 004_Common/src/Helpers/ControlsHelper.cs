@@ -1,4 +1,3 @@
-using Common.Extensions;
 using System.Collections.Generic;
 using System.IO;
 using System.Windows;

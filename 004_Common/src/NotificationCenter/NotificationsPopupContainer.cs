@@ -8,7 +8,8 @@ namespace Common.NotificationCenter {
     using System.Windows.Interop;
     using System.Windows.Media.Animation;
     using Common.Animations;
-    using Common.Collections;
+    using Common.Core;
+    using Common.Core.Collections;
 
     /// <summary>
     /// Interaction logic for NotificationsPopupContainer.xaml
@@ -199,13 +200,13 @@ namespace Common.NotificationCenter {
         }
         #endregion
         #region INotificationsController
-        public event Action<INotificationsController, FrameworkElement> NotificationAttachStarted;
-        public event Action<INotificationsController, FrameworkElement> NotificationAttached;
-        public event Action<INotificationsController, FrameworkElement> NotificationOpened;
-        public event Action<INotificationsController, FrameworkElement, CancelEventArgs> NotificationClosing;
-        public event Action<INotificationsController, FrameworkElement> NotificationClosed;
-        public event Action<INotificationsController, FrameworkElement> NotificationDetachStarted;
-        public event Action<INotificationsController, FrameworkElement> NotificationDetached;
+        public event EventHandler<INotificationsController, FrameworkElement> NotificationAttachStarted;
+        public event EventHandler<INotificationsController, FrameworkElement> NotificationAttached;
+        public event EventHandler<INotificationsController, FrameworkElement> NotificationOpened;
+        public event EventHandler<INotificationsController, FrameworkElement, CancelEventArgs> NotificationClosing;
+        public event EventHandler<INotificationsController, FrameworkElement> NotificationClosed;
+        public event EventHandler<INotificationsController, FrameworkElement> NotificationDetachStarted;
+        public event EventHandler<INotificationsController, FrameworkElement> NotificationDetached;
 
         void RaiseNotificationAttachStarted(FrameworkElement notificationControl) {
             if(NotificationAttachStarted != null)

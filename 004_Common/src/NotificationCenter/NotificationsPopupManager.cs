@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Threading;
+using Common.Core;
 
 namespace Common.NotificationCenter {
     /// <summary>
@@ -82,13 +83,13 @@ namespace Common.NotificationCenter {
             }));
         }
 
-        public event TypedEventHandler<INotificationsController, FrameworkElement> NotificationAttachStarted;
-        public event TypedEventHandler<INotificationsController, FrameworkElement> NotificationAttached;
-        public event TypedEventHandler<INotificationsController, FrameworkElement> NotificationOpened;
-        public event TypedEventHandler<INotificationsController, FrameworkElement, CancelEventArgs> NotificationClosing;
-        public event TypedEventHandler<INotificationsController, FrameworkElement> NotificationClosed;
-        public event TypedEventHandler<INotificationsController, FrameworkElement> NotificationDetachStarted;
-        public event TypedEventHandler<INotificationsController, FrameworkElement> NotificationDetached;
+        public event EventHandler<INotificationsController, FrameworkElement> NotificationAttachStarted;
+        public event EventHandler<INotificationsController, FrameworkElement> NotificationAttached;
+        public event EventHandler<INotificationsController, FrameworkElement> NotificationOpened;
+        public event EventHandler<INotificationsController, FrameworkElement, CancelEventArgs> NotificationClosing;
+        public event EventHandler<INotificationsController, FrameworkElement> NotificationClosed;
+        public event EventHandler<INotificationsController, FrameworkElement> NotificationDetachStarted;
+        public event EventHandler<INotificationsController, FrameworkElement> NotificationDetached;
 
         void RaiseNotificationAttachStarted(FrameworkElement notificationControl) => NotificationAttachStarted?.Invoke(this, notificationControl);
         void RaiseNotificationAttached(FrameworkElement notificationControl) => NotificationAttached?.Invoke(this, notificationControl);

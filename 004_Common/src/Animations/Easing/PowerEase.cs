@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Windows;
+using System.Windows.Media.Animation;
 
 namespace Common.Animations.Easing
 {

@@ -3,8 +3,9 @@ using System;
 using System.Collections.Generic;
 using System.Security.AccessControl;
 
-using Common.Filtration;
+using Common.Core.Comparison;
 using Common.Helpers;
+using Common.WinInterop.Helpers;
 
 namespace Common.Helpers.UninstallList
 {
@@ -27,7 +28,7 @@ namespace Common.Helpers.UninstallList
             // this order: machine, current user, other users.
             if ((uninstallListScope & UninstallListScopeType.LocalMachine) != 0)
             {
-                scopeRegKey = RegistryHelperBase.SafeOpenSubKey(
+                scopeRegKey = RegistryHelper.SafeOpenSubKey(
                                                 Registry.LocalMachine,
                                                 @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall",
                                                 RegistryKeyPermissionCheck.ReadSubTree,
@@ -37,7 +38,7 @@ namespace Common.Helpers.UninstallList
                     scopesRegKeys.Add(scopeRegKey);
                 }
 
-                scopeRegKey = RegistryHelperBase.SafeOpenSubKey(
+                scopeRegKey = RegistryHelper.SafeOpenSubKey(
                                                 Registry.LocalMachine,
                                                 @"SOFTWARE\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall",
                                                 RegistryKeyPermissionCheck.ReadSubTree,
@@ -50,7 +51,7 @@ namespace Common.Helpers.UninstallList
 
             if ((uninstallListScope & UninstallListScopeType.CurrentUser) != 0)
             {
-                scopeRegKey = RegistryHelperBase.SafeOpenSubKey(
+                scopeRegKey = RegistryHelper.SafeOpenSubKey(
                                                 Registry.CurrentUser,
                                                 @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall",
                                                 RegistryKeyPermissionCheck.ReadSubTree,
@@ -60,7 +61,7 @@ namespace Common.Helpers.UninstallList
                     scopesRegKeys.Add(scopeRegKey);
                 }
 
-                scopeRegKey = RegistryHelperBase.SafeOpenSubKey(
+                scopeRegKey = RegistryHelper.SafeOpenSubKey(
                                                 Registry.CurrentUser,
                                                 @"SOFTWARE\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall",
                                                 RegistryKeyPermissionCheck.ReadSubTree,
@@ -96,7 +97,7 @@ namespace Common.Helpers.UninstallList
                     string userRegKeyName = usersSubKeyNames[userKeyIndex];
                     if (!excludeUsersKeys.Contains(userRegKeyName.ToLower()))
                     {
-                        scopeRegKey = RegistryHelperBase.SafeOpenSubKey(
+                        scopeRegKey = RegistryHelper.SafeOpenSubKey(
                                                         Registry.Users,
                                                         userRegKeyName + @"\SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall",
                                                         RegistryKeyPermissionCheck.ReadSubTree,
@@ -106,7 +107,7 @@ namespace Common.Helpers.UninstallList
                             scopesRegKeys.Add(scopeRegKey);
                         }
 
-                        scopeRegKey = RegistryHelperBase.SafeOpenSubKey(
+                        scopeRegKey = RegistryHelper.SafeOpenSubKey(
                                                         Registry.Users,
                                                         userRegKeyName + @"\SOFTWARE\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall",
                                                         RegistryKeyPermissionCheck.ReadSubTree,
@@ -131,7 +132,7 @@ namespace Common.Helpers.UninstallList
         {
             bool isBrowserInstalled = false;
 
-            FilterExpression filter = null;
+            CompareExpression filter = null;
             switch (browser)
             {
                 case BrowserName.InternetExplorer:
@@ -240,7 +241,7 @@ namespace Common.Helpers.UninstallList
                 List<RegistryKey> searchRegKeys = GetUninstallListScopeRegKeys(searchScope);
                 for (int regKeyIndex = 0; regKeyIndex < searchRegKeys.Count; regKeyIndex++)
                 {
-                    if (RegistryHelperBase.FindSubKey(searchRegKeys[regKeyIndex], false, filter) != null)
+                    if (RegistryHelper.FindSubKey(searchRegKeys[regKeyIndex], false, filter) != null)
                     {
                         isBrowserInstalled = true;
 

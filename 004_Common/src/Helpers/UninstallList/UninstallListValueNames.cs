@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Microsoft.Win32;
+using Common.WinInterop.Helpers;
 
 namespace Common.Helpers.UninstallList
 {
@@ -76,7 +77,7 @@ namespace Common.Helpers.UninstallList
             List<RegistryKey> scopesRegKeys = SystemUninstallListHelper.GetUninstallListScopeRegKeys(UninstallListScopeType.AllScopes);
             for (int scopeRegKeyIndex = 0; scopeRegKeyIndex < scopesRegKeys.Count; scopeRegKeyIndex++)
             {
-                List<RegistryKey> subKeys = RegistryHelperBase.FindAllSubKeys(scopesRegKeys[scopeRegKeyIndex], false);
+                List<RegistryKey> subKeys = RegistryHelper.FindAllSubKeys(scopesRegKeys[scopeRegKeyIndex], false);
                 foreach (RegistryKey subKey in subKeys)
                 {
                     string[] valNames = subKey.GetValueNames();
