@@ -31,7 +31,7 @@ namespace ColorPalette
 
         public override bool IsNewerVersion(Version value)
         {
-            throw new NotImplementedException();
+            return value != null && value > GetCurrentVersion();
         }
     }
 }

@@ -40,8 +40,8 @@ namespace ColorPalette
 
         public override void RunApplication(System.Collections.Generic.List<string> args)
         {
-            var app = new App();
-            app.LoadApplicationXaml();
+            var app = (App)Application.Current;
+            app.InitializeComponent();
             // The handler leaves e.Handled unset, so unhandled dispatcher exceptions still end the
             // application.
             app.DispatcherUnhandledException += app_DispatcherUnhandledException;

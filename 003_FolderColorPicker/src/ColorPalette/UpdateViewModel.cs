@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Windows;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
+using Common.ApplicationTasks.UpdateManagement;
 using Common.UI.Commands;
 using FolderColorPicker;
 using FolderColorPicker.Windows;

@@ -21,9 +21,11 @@ namespace FolderColorPicker {
             App app     = new App ();
             // The dispatcher handler is attached before Run so that exceptions thrown on the UI
             // thread during startup already reach it.
-            app.Dispatcher.UnhandledException += app.Dispatcher_UnhandledException;
+            app.Dispatcher.UnhandledException += app.DispatcherOnUnhandledException;
 
-            app.Run ();
+            // The single-instance host loads App.xaml and runs this App (or hands the arguments
+            // to the instance already running).
+            ColorPalette.SingleInstanceHost.Main (args);
         }
 
         #endregion
@@ -38,16 +40,12 @@ namespace FolderColorPicker {
 
         #region Token variables
 
-        public static bool HasColor { get; set; }
-        public static System.Drawing.Color Color { get; set; }
-
         #endregion Token variables
 
         #region Interface variables
 
         private MainWindow _currentWindow;
         private FileVersionInfo _appInfo;
-        private GoogleAnalyticsTracker _googleTracker;
         private bool _shellClosed;
 
         #endregion Interface variables
@@ -75,22 +73,14 @@ namespace FolderColorPicker {
                 }
                 return _appInfo;
             }
+            private set { _appInfo = value; }
+        }
+
+        private static FileVersionInfo GetApplicationInfo () {
+            return FileVersionInfo.GetVersionInfo (System.Reflection.Assembly.GetExecutingAssembly ().Location);
         }
 
         #endregion
-
-        /// <summary>
-        /// The tracker is created lazily on first use and then reused for every later measurement.
-        /// </summary>
-        public GoogleAnalyticsTracker GoogleTracker {
-            get {
-                if (_googleTracker == null)
-                {
-                    _googleTracker = GetTracker();
-                }
-                return _googleTracker;
-            }
-        }
 
         #endregion Public
 

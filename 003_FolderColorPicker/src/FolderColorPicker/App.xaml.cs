@@ -58,14 +58,6 @@ namespace FolderColorPicker
             private set { _assembly = value; }
         }
 
-        private FileVersionInfo _appInfo;
-
-        public FileVersionInfo AppInfo
-        {
-            get { return _appInfo; }
-            private set { _appInfo = value; }
-        }
-
         private Tracker _googleTracker;
 
         public Tracker GoogleTracker
@@ -189,7 +181,8 @@ namespace FolderColorPicker
                 Application.Current.Shutdown();
 
             //Show main ui
-            StartupUri = new Uri("MainWindow.xaml", UriKind.Relative);
+            // Pages are resources under the path they have in the project.
+            StartupUri = new Uri("src/FolderColorPicker/MainWindow.xaml", UriKind.Relative);
             Assembly = Assembly.GetExecutingAssembly();
             if (Assembly != null)
             {

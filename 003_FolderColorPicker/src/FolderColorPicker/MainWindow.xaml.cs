@@ -21,6 +21,7 @@ namespace FolderColorPicker
     using GoogleAnalytics.MeasurementProtocol;
     using GoogleAnalytics.MeasurementProtocol.Measurements;
     using Color = System.Drawing.Color;
+    using LicenseManager = ColorPalette.LicenseManager;
 
     public sealed partial class MainWindow : INotifyPropertyChanged {
         #region Variables Declaration

@@ -9,17 +9,7 @@ namespace FolderColorPicker.Tests.WinInterop
 {
     public class RSAKeyDecoderTests
     {
-        // ColorPalette.PublicKeyProvider's key text.
-        const string ProductKey =
-            "\r\n-----BEGIN PUBLIC KEY-----\r\n" +
-            "MIIBIjANBgkqhkiG9w0BAQEFAAOCAQ8AMIIBCgKCAQEApAa+ugjQ9bk84IvU5VZs\r\n" +
-            "9W9M9ickXD9bwk4bu3PBtByb0VrnhzPamNX0lZk0bQ9BBpEyQfxqrqnL/AOgj1nZ\r\n" +
-            "6jrteKqqV1AEz/yWUCwukOB1U5Vps3JDquPW/7F+FMc3nAel2F4RhZc3T6FnZDIM\r\n" +
-            "VAklhX8VKHDQHth8cQDpL7mHurVT5LL3b0+psLDuXBAZksVXeDo22dGYSUgspslm\r\n" +
-            "Lkd5bS3XRoxBGIMj4U5hOeCu3q4aNCmJuS3WXji0fecM0mgG9szt8BS6SyCBPSIZ\r\n" +
-            "rFEb4E7iyYDjrH42VIGdxfuAIqZMBpvydAbk2uMDGk50xSvaOiYV5heJM/L0LL49\r\n" +
-            "SwIDAQAB\r\n" +
-            "-----END PUBLIC KEY-----\r\n";
+        static readonly string ProductKey = new ColorPalette.PublicKeyProvider().PublicKey;
 
         static readonly byte[] RsaOid = { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x01, 0x01 };
         static readonly byte[] DsaOid = { 0x2A, 0x86, 0x48, 0xCE, 0x38, 0x04, 0x01 };

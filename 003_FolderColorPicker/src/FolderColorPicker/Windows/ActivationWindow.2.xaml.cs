@@ -3,17 +3,17 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 using ColorPalette;
-using Common.UI.Animations;
-using Common.UI.Animations.Easing;
+using Common.Animations;
+using System.Windows.Media.Animation;
 using Common.UI.Controls;
-using Common.UI.Helpers;
+using Common.Helpers;
 
 namespace FolderColorPicker.Windows
 {
     public sealed partial class ActivationWindow
     {
         private static ActivationWindow _current;
-        private ActivationViewModel2 _mainVM;
+        private ActivationViewModel _mainVM;
 
 
         public enum ActivationWindowState
@@ -89,8 +89,8 @@ namespace FolderColorPicker.Windows
             if (!string.IsNullOrEmpty(text) && (text.Length == 23))
             {
                 // DataContext is read lazily because it may not be set yet in the constructor. The
-                // cast throws if it is not an ActivationViewModel2.
-                if (_mainVM == null) _mainVM = (ActivationViewModel2) DataContext;
+                // cast throws if it is not an ActivationViewModel.
+                if (_mainVM == null) _mainVM = (ActivationViewModel) DataContext;
 
                 Application.Current.Dispatcher.BeginInvoke(
                                         System.Windows.Threading.DispatcherPriority.Normal,
@@ -103,7 +103,7 @@ namespace FolderColorPicker.Windows
             if (e.Key != Key.Return) return;
 
             // Enter submits whatever is in the box. Length and format are left to ActivateCommand.
-            if (_mainVM == null) _mainVM = (ActivationViewModel2) DataContext;
+            if (_mainVM == null) _mainVM = (ActivationViewModel) DataContext;
 
             _mainVM.ActivateCommand.Execute(KeyTextBox.Text);
         }
