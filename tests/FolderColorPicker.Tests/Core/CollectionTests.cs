@@ -122,7 +122,19 @@ namespace FolderColorPicker.Tests.Core
         {
             DispatcherListener listener = null;
             var ready = new ManualResetEventSlim();
-            var thread = new Thread(() => { listener = new DispatcherListener(); ready.Set(); Dispatcher.Run(); }) { IsBackground = true };
+            DispatcherFrame frame = null;
+            // Mono's DispatcherObject doesn't make its thread's Dispatcher (it stays null until that
+            // thread reads Dispatcher.CurrentDispatcher), and Dispatcher.Run pushes one static frame
+            // shared by all threads: make the dispatcher before handing the listener out, and run a
+            // frame of our own.
+            var thread = new Thread(() =>
+            {
+                var dispatcher = Dispatcher.CurrentDispatcher;
+                frame = new DispatcherFrame();
+                listener = new DispatcherListener();
+                ready.Set();
+                Dispatcher.PushFrame(frame);
+            }) { IsBackground = true };
             thread.Start();
             ready.Wait();
             try
@@ -138,7 +150,11 @@ namespace FolderColorPicker.Tests.Core
                 Assert.True(listener.Got.Wait(5000));
                 Assert.Equal(new[] { "Reset on own thread", "Reset on own thread" }, listener.Seen);
             }
-            finally { listener.Dispatcher.InvokeShutdown(); }
+            finally
+            {
+                listener.Dispatcher.BeginInvoke(DispatcherPriority.Send, (Action)(() => frame.Continue = false));
+                thread.Join(5000);
+            }
         }
 
         class Person { public string Name; public int Age; }

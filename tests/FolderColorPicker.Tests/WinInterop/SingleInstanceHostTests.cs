@@ -13,7 +13,7 @@ namespace FolderColorPicker.Tests.WinInterop
         {
             public string Id;
             public readonly ManualResetEventSlim Running = new ManualResetEventSlim();
-            public readonly ManualResetEventSlim Activated = new ManualResetEventSlim();
+            public readonly ManualResetEventSlim Quit = new ManualResetEventSlim();
             public string[] ActivatedWith;
             public List<string> HandledAsSecond;
 
@@ -24,13 +24,12 @@ namespace FolderColorPicker.Tests.WinInterop
             public override void RunApplication(List<string> args)
             {
                 Running.Set();
-                Activated.Wait(TimeSpan.FromSeconds(30));
+                Quit.Wait(TimeSpan.FromSeconds(30));
             }
 
             public override void ActivateExistingInstance(string[] args)
             {
                 ActivatedWith = args;
-                Activated.Set();
             }
 
             public override void HandleSecondInstance(List<string> args)
@@ -58,11 +57,14 @@ namespace FolderColorPicker.Tests.WinInterop
             Assert.Equal(new[] { @"C:\Folder", "/c:Carrot" }, first.ActivatedWith);
             Assert.Equal(new[] { @"C:\Folder", "/c:Carrot" }, second.HandledAsSecond);
             Assert.False(second.Running.IsSet);
+            // Ended only now: ending while the hand-over call is still being answered unregisters the
+            // channel under it, and Mono then drops the reply.
+            first.Quit.Set();
             Assert.Equal(0, await firstRun);
 
             // The ended instance gave the semaphore back, so the next start runs the application.
             var third = new TestHost { Id = id, CmdOptions = InstanceMode.Service };
-            third.Activated.Set();
+            third.Quit.Set();
             Assert.Equal(0, third.Start(new string[0]));
             Assert.True(third.Running.IsSet);
         }
