@@ -4,8 +4,7 @@ namespace Common.Core.Logging
     {
         Debug,
         User,
-        Warning,
-        Error
+        Warning
     }
 
     public interface ILogger

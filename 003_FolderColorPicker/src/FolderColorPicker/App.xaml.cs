@@ -181,8 +181,9 @@ namespace FolderColorPicker
                 Application.Current.Shutdown();
 
             //Show main ui
-            // Pages are resources under the path they have in the project.
-            StartupUri = new Uri("src/FolderColorPicker/MainWindow.xaml", UriKind.Relative);
+            // Pages are resources under the path they have in the project; the leading slash keeps
+            // the path from being resolved against App.xaml's own folder.
+            StartupUri = new Uri("/src/FolderColorPicker/MainWindow.xaml", UriKind.Relative);
             Assembly = Assembly.GetExecutingAssembly();
             if (Assembly != null)
             {

@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Media.Animation;
@@ -12,7 +11,7 @@ namespace Common.Animations
     /// together; BeginSequential starts each step when the previous one ends. The fluent methods
     /// return this same instance, so steps can be chained.
     /// </summary>
-    public class TimelineList : IEnumerable<Timeline>
+    public class TimelineList
     {
         #region Fields
 
@@ -121,10 +120,6 @@ namespace Common.Animations
         {
             timelines.InsertRange(index, collection);
         }
-
-        public IEnumerator<Timeline> GetEnumerator() => timelines.GetEnumerator();
-
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
         #endregion Collection Interface Implementation
 

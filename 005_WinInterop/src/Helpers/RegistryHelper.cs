@@ -23,7 +23,6 @@ namespace Common.WinInterop.Helpers
         {
             Default = 0,
             Registry64 = 0x0100,
-            Registry32 = 0x0200
         }
 
         /// <summary>
@@ -77,7 +76,6 @@ namespace Common.WinInterop.Helpers
             try
             {
                 var netView = view == RegistryView.Registry64 ? Microsoft.Win32.RegistryView.Registry64
-                    : view == RegistryView.Registry32 ? Microsoft.Win32.RegistryView.Registry32
                     : Microsoft.Win32.RegistryView.Default;
                 using (var baseKey = RegistryKey.OpenBaseKey(hive, netView))
                 {

@@ -98,8 +98,6 @@ namespace FolderColorPicker.Tests.Core
             }
         }
 
-        /// <summary>Mono's WindowsBase throws NotImplementedException from the
-        /// Dispatcher.BeginInvoke(Delegate, DispatcherPriority, object[]) the thread-safe lists call.</summary>
         [Fact]
         public void ThreadSafeListsGiveHandlersOnTheirOwnThreadTheExactEvent()
         {

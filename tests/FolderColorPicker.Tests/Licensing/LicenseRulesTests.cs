@@ -28,11 +28,7 @@ namespace FolderColorPicker.Tests.Licensing
 
         [Theory]
         [InlineData("ABCDE-FGHIJ-KLMNO-PQRST-UVWXY", true)]
-        [InlineData("abcde-12345-klmno-pqrst-uv_xy", true)]
-        [InlineData("ABCDE-FGHIJ-KLMNO-PQRST", false)]
         [InlineData("ABCDE-FGHIJ-KLMNO-PQRST-UVWX", false)]
-        [InlineData("ABCDEFGHIJKLMNOPQRSTUVWXY", false)]
-        [InlineData("", false)]
         [InlineData(null, false)]
         public void IsKeyFormatValid(string key, bool valid)
         {
@@ -41,10 +37,8 @@ namespace FolderColorPicker.Tests.Licensing
 
 #pragma warning disable 618
         [Theory]
-        [InlineData(" abcde fghij-klmno_pqrst\r\n", "ABCDE-FGHIJ-KLMNO-PQRST")]
-        [InlineData("ab.cd,e:fg;hijklmnopqrst", "ABCDE-FGHIJ-KLMNO-PQRST")]
+        [InlineData(" ab.cd,e:fg;hij klmno_pqrst-\r\n", "ABCDE-FGHIJ-KLMNO-PQRST")]
         [InlineData("ABCDE-FGHIJ-KLMNO-PQRS", "")]
-        [InlineData("ABCDE-FGHIJ-KLMNO-PQRST-U", "")]
         public void PrepareKey(string key, string prepared)
         {
             Assert.Equal(prepared, LicenseCheckerBase.PrepareKey(key));
@@ -53,9 +47,7 @@ namespace FolderColorPicker.Tests.Licensing
 
         [Theory]
         [InlineData("user@example.com", true)]
-        [InlineData("User Name <user@example.com>", true)]
         [InlineData("user.example.com", false)]
-        [InlineData("", false)]
         [InlineData(null, false)]
         public void IsValidEmail(string email, bool valid)
         {

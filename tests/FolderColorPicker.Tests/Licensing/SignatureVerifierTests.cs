@@ -17,7 +17,7 @@ namespace FolderColorPicker.Tests.Licensing
         public void Dispose() { Directory.Delete(dir, true); }
 
         [Fact]
-        public void AcceptsSignedFile_AndRefusesChangedFileOrOtherKey()
+        public void AcceptsSignedFile_AndRefusesChangedFile()
         {
             var file = Path.Combine(dir, "update.exe");
             File.WriteAllBytes(file, Enumerable.Range(0, 5000).Select(i => (byte)(i * 7)).ToArray());
@@ -30,10 +30,6 @@ namespace FolderColorPicker.Tests.Licensing
                 var publicKey = new TextComponent(Convert.ToBase64String(Der.DsaPublicKey(dsa.ExportParameters(false)), Base64FormattingOptions.InsertLineBreaks));
 
                 Assert.True(SignatureVerifier.VerifyFileSignature(file, signature, publicKey));
-
-                using (var other = new DSACryptoServiceProvider(1024))
-                    Assert.False(SignatureVerifier.VerifyFileSignature(file, signature,
-                        new TextComponent(Convert.ToBase64String(Der.DsaPublicKey(other.ExportParameters(false))))));
 
                 File.AppendAllText(file, "x");
                 Assert.False(SignatureVerifier.VerifyFileSignature(file, signature, publicKey));

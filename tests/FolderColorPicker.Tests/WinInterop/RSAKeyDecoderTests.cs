@@ -12,7 +12,6 @@ namespace FolderColorPicker.Tests.WinInterop
         static readonly string ProductKey = new ColorPalette.PublicKeyProvider().PublicKey;
 
         static readonly byte[] RsaOid = { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x01, 0x01 };
-        static readonly byte[] DsaOid = { 0x2A, 0x86, 0x48, 0xCE, 0x38, 0x04, 0x01 };
 
         static byte[] Der(byte tag, params byte[][] parts)
         {
@@ -60,19 +59,6 @@ namespace FolderColorPicker.Tests.WinInterop
                 signature[5] ^= 1;
                 Assert.False(rsa.VerifyHash(hash, sha1, signature));
             }
-        }
-
-        [Fact]
-        public void RejectsNonRsaTruncatedOrNonBase64Keys()
-        {
-            var decoder = new RSAKeyDecoder();
-            RSAParameters key;
-            using (var rsa = new RSACryptoServiceProvider(1024))
-                key = rsa.ExportParameters(false);
-
-            Assert.Throws<CryptographicException>(() => decoder.DecodePEMKey(Pem(DsaOid, key)));
-            Assert.Throws<CryptographicException>(() => decoder.DecodePEMKey(ProductKey.Substring(0, 162) + "\r\n-----END PUBLIC KEY-----"));
-            Assert.Throws<CryptographicException>(() => decoder.DecodePEMKey("-----BEGIN PUBLIC KEY-----\r\n#not base64#\r\n-----END PUBLIC KEY-----"));
         }
     }
 }

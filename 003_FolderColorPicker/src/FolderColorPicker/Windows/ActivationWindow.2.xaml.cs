@@ -75,7 +75,7 @@ namespace FolderColorPicker.Windows
             // deferred assignment below, capped at 50 characters.
             e.CancelCommand();
 
-            TextSanitizer.ParseActivationKey(text, true);
+            text = TextSanitizer.ParseActivationKey(text, true);
 
             // This is queued on the dispatcher so the assignment runs after the paste event has
             // finished, rather than inside it.
