@@ -2,7 +2,7 @@ namespace Common.Core.Comparison
 {
     /// <summary>
     /// Holds when both expressions hold for the same values; the right one is not asked when the
-    /// left one fails. Built by the &amp; operator of the expressions.
+    /// left one fails. Built by the &amp; operator of CompareExpression.
     /// </summary>
     public class AndCompareExpression : CompareExpression
     {
@@ -25,11 +25,6 @@ namespace Common.Core.Comparison
         #endregion
 
         #region Public Methods and Operators
-
-        public static AndCompareExpression operator &(AndCompareExpression left, CompareExpression right)
-        {
-            return new AndCompareExpression(left, right);
-        }
 
         public override bool Compare(Transformer lazyValuesGetter)
         {

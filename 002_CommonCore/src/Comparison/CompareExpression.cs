@@ -49,6 +49,14 @@ namespace Common.Core.Comparison
         public abstract bool Compare(Transformer lazyValuesGetter);
 
         /// <summary>
+        /// Both rules must hold; the right one is not asked when the left one fails.
+        /// </summary>
+        public static CompareExpression operator &(CompareExpression left, CompareExpression right)
+        {
+            return new AndCompareExpression(left, right);
+        }
+
+        /// <summary>
         /// The compare to.
         /// </summary>
         /// <param name="value">

@@ -33,11 +33,6 @@ namespace Common.Core.Comparison
 
         #region Public Methods and Operators
 
-        public static AndCompareExpression operator &(ContainsAsStringFilterExpression left, CompareExpression right)
-        {
-            return new AndCompareExpression(left, right);
-        }
-
         public override bool Compare(object value)
         {
             var text = value?.ToString();

@@ -14,11 +14,6 @@ namespace Common.Core.Comparison
 
         #region Public Methods and Operators
 
-        public static AndCompareExpression operator &(EqualsFilterExpression left, CompareExpression right)
-        {
-            return new AndCompareExpression(left, right);
-        }
-
         public override bool Compare(object value)
         {
             return Equals(this.EtalonValue, value);
