@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Threading.Tasks;
 using System.Xml;
-using Common.Core;
 using Common.Core.Helpers;
 using Licensing;
 
@@ -14,7 +13,7 @@ namespace ColorPalette
     /// downloads it into the host's installer file, verifies its DSA signature against the host's
     /// key and only then runs it. All work runs on worker threads; handlers must marshal to the UI.
     /// </summary>
-    public sealed class AppUpdater : IDownloadEvents
+    public sealed class AppUpdater
     {
         private readonly string _name;
         private readonly UpdateSourceBase _source;
@@ -38,15 +37,6 @@ namespace ColorPalette
         public event Action<bool> OnDownloadComplete;
 
         public event Action<Exception, UpdateErrorInfo> OnErrorOccurred;
-
-        /// <summary>A download of the given appcast item starts.</summary>
-        public event EventHandler<IDownloadEvents, FeedHolder> Started;
-
-        /// <summary>A download ended, whatever its outcome.</summary>
-        public event Action<IDownloadEvents> Finished;
-
-        /// <summary>A download's outcome: Verified, Tampered or Failed.</summary>
-        public event EventHandler<IDownloadEvents, UpdateResult> Updated;
 
         /// <summary>Checks the appcast on a worker thread; the task ends when the check has.</summary>
         public Task RunAsync()
@@ -121,7 +111,6 @@ namespace ColorPalette
         private void Download(AppcastItem item, InternetHelper download)
         {
             var path = Path.Combine(_host.InstallerDirectory, _host.InstallerFileName);
-            Started?.Invoke(this, new FeedHolder(item));
             try
             {
                 Directory.CreateDirectory(_host.InstallerDirectory);
@@ -142,29 +131,18 @@ namespace ColorPalette
                 if (!SignatureVerifier.VerifyFileSignature(path, item.Signature, _host.Installer))
                 {
                     File.Delete(path);
-                    Fail(new InvalidDataException("The update's signature does not match the product key."),
-                        UpdateResult.UpdateReason.Tampered);
+                    OnErrorOccurred?.Invoke(new InvalidDataException("The update's signature does not match the product key."),
+                        new UpdateErrorInfo(UpdateResult.UpdateReason.Tampered));
                     return;
                 }
 
-                Updated?.Invoke(this, new UpdateResult(UpdateResult.UpdateReason.Verified));
                 _host.RunInstaller(path);
                 OnDownloadComplete?.Invoke(true);
             }
             catch (Exception ex)
             {
-                Fail(ex, UpdateResult.UpdateReason.Failed);
+                OnErrorOccurred?.Invoke(ex, new UpdateErrorInfo(UpdateResult.UpdateReason.Failed));
             }
-            finally
-            {
-                Finished?.Invoke(this);
-            }
-        }
-
-        private void Fail(Exception error, UpdateResult.UpdateReason reason)
-        {
-            Updated?.Invoke(this, new UpdateResult(reason, error));
-            OnErrorOccurred?.Invoke(error, new UpdateErrorInfo(reason));
         }
     }
 }

@@ -23,12 +23,6 @@ namespace Common.Helpers
                 var nameScope = NameScope.GetNameScope(current);
                 if (nameScope != null)
                 {
-                    if (element is FrameworkElement frameworkElement && !string.IsNullOrEmpty(frameworkElement.Name)
-                        && nameScope.FindName(frameworkElement.Name) == element)
-                    {
-                        return frameworkElement.Name;
-                    }
-
                     if (nameScope is IEnumerable<KeyValuePair<string, object>> entries)
                     {
                         foreach (var entry in entries)

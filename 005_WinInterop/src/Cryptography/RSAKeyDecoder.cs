@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text.RegularExpressions;
 
@@ -36,7 +37,7 @@ namespace Common.WinInterop.Cryptography
                 var info = new BinaryReader(new MemoryStream(ReadElement(reader, 0x30)));
                 var algorithm = new BinaryReader(new MemoryStream(ReadElement(info, 0x30)));
                 var oid = ReadElement(algorithm, 0x06);
-                if (!StructuralEquals(oid, RsaEncryptionOid))
+                if (!oid.SequenceEqual(RsaEncryptionOid))
                     throw new CryptographicException("The key is not an RSA key.");
 
                 var bits = ReadElement(info, 0x03);
@@ -96,16 +97,6 @@ namespace Common.WinInterop.Cryptography
             var result = new byte[value.Length - start];
             Array.Copy(value, start, result, 0, result.Length);
             return result;
-        }
-
-        private static bool StructuralEquals(byte[] a, byte[] b)
-        {
-            if (a.Length != b.Length)
-                return false;
-            for (int i = 0; i < a.Length; i++)
-                if (a[i] != b[i])
-                    return false;
-            return true;
         }
     }
 }
