@@ -20,44 +20,25 @@ namespace FolderColorPicker.Tests.App
         private static readonly byte[] Installer = Enumerable.Range(0, 50000).Select(i => (byte)(i * 13)).ToArray();
         private readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "fcp-update-" + Guid.NewGuid().ToString("N"))).FullName;
         private readonly Dictionary<string, byte[]> served = new Dictionary<string, byte[]>();
-        private readonly HttpListener listener = new HttpListener();
+        private readonly LocalHttpServer server;
         private readonly string root;
 
         public UpdateTests()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            root = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-            probe.Stop();
-            listener.Prefixes.Add(root);
-            listener.Start();
-            new Thread(Serve) { IsBackground = true }.Start();
+            server = new LocalHttpServer(request =>
+            {
+                byte[] answer;
+                lock (served)
+                    served.TryGetValue(request.Url.AbsolutePath, out answer);
+                return answer;
+            });
+            root = server.Root;
         }
 
         public void Dispose()
         {
-            listener.Close();
+            server.Dispose();
             Directory.Delete(dir, true);
-        }
-
-        private void Serve()
-        {
-            try
-            {
-                while (true)
-                {
-                    var context = listener.GetContext();
-                    byte[] answer;
-                    lock (served)
-                        served.TryGetValue(context.Request.Url.AbsolutePath, out answer);
-                    context.Response.StatusCode = answer == null ? 404 : 200;
-                    answer = answer ?? new byte[0];
-                    context.Response.ContentLength64 = answer.Length;
-                    context.Response.OutputStream.Write(answer, 0, answer.Length);
-                    context.Response.Close();
-                }
-            }
-            catch (Exception) { } // listener closed
         }
 
         private string Serve(string path, string signature, params Version[] versions)

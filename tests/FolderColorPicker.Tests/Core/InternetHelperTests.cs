@@ -14,49 +14,14 @@ namespace FolderColorPicker.Tests.Core
     public sealed class InternetHelperTests : IDisposable
     {
         static readonly byte[] Body = Enumerable.Range(0, 5000).Select(i => (byte)(i % 251)).ToArray();
-        readonly HttpListener listener = new HttpListener();
-        readonly string root;
+        readonly LocalHttpServer server = new LocalHttpServer(request =>
+            request.Url.AbsolutePath == "/files/data" ? Body
+            : request.Url.AbsolutePath == "/echo" ? Encoding.UTF8.GetBytes(request.HttpMethod + " " + request.ContentType + " " + request.UserAgent + " "
+                + new StreamReader(request.InputStream).ReadToEnd())
+            : null);
+        string root => server.Root;
 
-        public InternetHelperTests()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            root = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-            probe.Stop();
-            listener.Prefixes.Add(root);
-            listener.Start();
-            new Thread(Serve) { IsBackground = true }.Start();
-        }
-
-        void Serve()
-        {
-            try
-            {
-                while (true)
-                {
-                    var context = listener.GetContext();
-                    var request = context.Request;
-                    var response = context.Response;
-                    byte[] answer;
-                    if (request.Url.AbsolutePath == "/files/data")
-                        answer = Body;
-                    else if (request.Url.AbsolutePath == "/echo")
-                        answer = Encoding.UTF8.GetBytes(request.HttpMethod + " " + request.ContentType + " " + request.UserAgent + " "
-                            + new StreamReader(request.InputStream).ReadToEnd());
-                    else
-                    {
-                        response.StatusCode = 404;
-                        answer = new byte[0];
-                    }
-                    response.ContentLength64 = answer.Length;
-                    response.OutputStream.Write(answer, 0, answer.Length);
-                    response.Close();
-                }
-            }
-            catch (Exception) { } // listener closed
-        }
-
-        public void Dispose() { listener.Close(); }
+        public void Dispose() { server.Dispose(); }
 
         [Fact]
         public void GetResolvesAgainstBaseDomainAndReportsProgress()
