@@ -39,6 +39,7 @@ namespace FolderColorPicker
         private bool _shellClosed = true;
         private FileVersionInfo _fileVersion;
         private bool _changeApplied;
+        private bool _closeOnShellNotified;
         private ActivationState _activationState;
 
         #endregion Token variables
@@ -270,6 +271,7 @@ namespace FolderColorPicker
 
             if (!fromToken) {
                 _changeApplied = true;
+                _closeOnShellNotified = true;
                 Hide();
 
                 if (FeatureFlags.IsActivated("3_Tweet") && !dontCountColorChange)
@@ -352,6 +354,15 @@ namespace FolderColorPicker
             }
 
             _shellClosed = false;
+
+            // A command-line recolour or restore ends the program once the shell is notified (the
+            // timer calls this on a pool thread); with the share prompt open, its Closed handler
+            // closes the window instead.
+            Dispatcher.BeginInvoke(new Action(() => {
+                if (!_closeOnShellNotified || _tweeterWindow != null) return;
+                _closeOnShellNotified = false;
+                Close();
+            }));
         }
 
         private IconFrame TheBestIcon(FolderIcon ib) {

@@ -221,6 +221,16 @@ namespace FolderColorPicker.Tests.App
             Assert.Equal(255, dark.A);
             Assert.True(light.B > 100 && light.R < 10 && light.G < 10, light.ToString());
             Assert.True(dark.B > 40 && dark.B < light.B && dark.R < 10, dark.ToString());
+
+            var grey = FolderService.ExtractIcon(Path.Combine(folder, "grey.ico"), 0);
+            var brick = Color.FromArgb(0xB2, 0x22, 0x22);
+            var once = BitmapConverter.ModifyHue(grey, brick)[0].Icon.ToBitmap();
+            var twice = BitmapConverter.ModifyHue(BitmapConverter.ModifyHue(grey, Color.FromArgb(0x00, 0x47, 0xAB)), brick)[0].Icon.ToBitmap();
+            foreach (var x in new[] { 2, 12 })
+            {
+                Color a = once.GetPixel(x, 2), b = twice.GetPixel(x, 2);
+                Assert.True(Math.Abs(a.R - b.R) <= 2 && Math.Abs(a.G - b.G) <= 2 && Math.Abs(a.B - b.B) <= 2, a + " " + b);
+            }
         }
     }
 

@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using ColorPalette;
 using MediaPixelFormat = System.Windows.Media.PixelFormat;
@@ -27,18 +28,23 @@ namespace FolderColorPicker
 
         /// <summary>
         /// Each pixel takes the colour's hue and saturation; its brightness (the pixel's own value
-        /// scaled by the colour's) and its alpha are kept, so the shading stays.
+        /// against the frame's brightest visible pixel, scaled by the colour's) and its alpha are
+        /// kept, so the shading stays and recolouring a recoloured icon gives what one recolour gives.
         /// </summary>
         internal static Bitmap Colorize(Bitmap bitmap, Color color)
         {
             var target = HsvColor.RgbToHsv(color);
             var result = new Bitmap(bitmap.Width, bitmap.Height, PixelFormat.Format32bppArgb);
+            double brightest = 0;
+            for (var y = 0; y < bitmap.Height; y++)
+                for (var x = 0; x < bitmap.Width; x++)
+                    if (bitmap.GetPixel(x, y).A > 0) brightest = Math.Max(brightest, HsvColor.RgbToHsv(bitmap.GetPixel(x, y)).Value);
             for (var y = 0; y < bitmap.Height; y++)
             {
                 for (var x = 0; x < bitmap.Width; x++)
                 {
                     var pixel = bitmap.GetPixel(x, y);
-                    var value = HsvColor.RgbToHsv(pixel).Value * target.Value / 100;
+                    var value = brightest == 0 ? 0 : HsvColor.RgbToHsv(pixel).Value * target.Value / brightest;
                     result.SetPixel(x, y, Color.FromArgb(pixel.A, HsvColor.HsvToColor(target.Hue, target.Saturation, value)));
                 }
             }
