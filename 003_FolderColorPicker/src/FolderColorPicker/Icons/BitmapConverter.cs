@@ -37,8 +37,13 @@ namespace FolderColorPicker
             var result = new Bitmap(bitmap.Width, bitmap.Height, PixelFormat.Format32bppArgb);
             double brightest = 0;
             for (var y = 0; y < bitmap.Height; y++)
+            {
                 for (var x = 0; x < bitmap.Width; x++)
-                    if (bitmap.GetPixel(x, y).A > 0) brightest = Math.Max(brightest, HsvColor.RgbToHsv(bitmap.GetPixel(x, y)).Value);
+                {
+                    var pixel = bitmap.GetPixel(x, y);
+                    if (pixel.A > 0) brightest = Math.Max(brightest, HsvColor.RgbToHsv(pixel).Value);
+                }
+            }
             for (var y = 0; y < bitmap.Height; y++)
             {
                 for (var x = 0; x < bitmap.Width; x++)
