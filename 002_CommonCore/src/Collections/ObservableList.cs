@@ -39,10 +39,10 @@ namespace Common.Core.Collections
         {
             // The count is read before adding, so it gives the start index of the new items.
             int index = this.Count;
-            base.AddRange(collection);
-            // The collection is enumerated a second time for the event, so a one-pass sequence
-            // would report no items.
-            this.RaiseNotifyCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, new List<T>(collection), index));
+            // The collection is enumerated once, so the event names exactly the items added.
+            var items = new List<T>(collection);
+            base.AddRange(items);
+            this.RaiseNotifyCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, items, index));
         }
 
         /// <summary>
@@ -63,9 +63,10 @@ namespace Common.Core.Collections
         /// <param name="collection">Вставляемый список объектов</param>
         public new virtual void InsertRange(int index, IEnumerable<T> collection)
         {
-            base.InsertRange(index, collection);
-            // The collection is enumerated again here, as with AddRange.
-            RaiseNotifyCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, new List<T>(collection), index));
+            // The collection is enumerated once, as with AddRange.
+            var items = new List<T>(collection);
+            base.InsertRange(index, items);
+            RaiseNotifyCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, items, index));
         }
 
         /// <summary>

@@ -71,8 +71,8 @@ namespace Common.Core.Helpers
         public bool IsDownloadCanceled { get { return isDownloadCanceled; } }
         public void CancelDownload()
         {
-            // The flag is never reset, so after one cancel every later download on this instance
-            // stops before reading its first chunk.
+            // The flag holds until the next request on this instance is built, so IsDownloadCanceled
+            // still tells the caller that the last download was cancelled.
             isDownloadCanceled = true;
             // Clearing the pause wakes a thread blocked in the download loop so it can see the
             // cancel flag.
@@ -80,6 +80,7 @@ namespace Common.Core.Helpers
         }
         HttpWebRequest GenerateGETRequest(string requestString)
         {
+            isDownloadCanceled = false;
             // This is a process-wide setting, so every request in the application stops sending
             // the Expect: 100-continue header, not just this one.
             ServicePointManager.Expect100Continue = false;
@@ -102,6 +103,7 @@ namespace Common.Core.Helpers
         }
         HttpWebRequest GeneratePOSTRequest(string requestString, byte[] data)
         {
+            isDownloadCanceled = false;
             ServicePointManager.Expect100Continue = false;
             var uri = baseDomain != null ? new Uri(new Uri(baseDomain), requestString) : new Uri(requestString);
 
@@ -118,9 +120,8 @@ namespace Common.Core.Helpers
             // while sending surfaces from this method inside the caller's try block.
             result.ContentLength = data.Length;
 
-            Stream requestStream = result.GetRequestStream();
-            requestStream.Write(data, 0, data.Length);
-            requestStream.Close();
+            using (Stream requestStream = result.GetRequestStream())
+                requestStream.Write(data, 0, data.Length);
             return result;
         }
         Stream GetStreamFromHttpWebResponse(HttpWebResponse response)

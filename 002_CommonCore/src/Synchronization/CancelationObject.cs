@@ -9,7 +9,7 @@ namespace Common.Core.Synchronization
         object syncRoot = new object();
 
         bool isCancelationRequested = false;
-        public bool IsCancelationRequested { get { return isCancelationRequested; } }
+        public bool IsCancelationRequested { get { lock (syncRoot) return isCancelationRequested; } }
         public void RequestCancelation()
         {
             lock (syncRoot)

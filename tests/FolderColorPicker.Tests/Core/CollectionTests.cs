@@ -34,8 +34,13 @@ namespace FolderColorPicker.Tests.Core
             list.RemoveRange(1, 2);
             list.RemoveAll(v => v == "c");
             list.Clear();
+            int made = 0;
+            var fresh = Enumerable.Range(0, 2).Select(i => "n" + made++);
+            list.AddRange(fresh);
+            list.InsertRange(0, fresh);
             Assert.Equal(new[] { "Add@0:a", "Add@1:b,c", "Add@1:x", "Add@0:y,z", "Remove@3:x", "Remove@0:y",
-                "Remove@1:a,b", "Remove@-1:c", "Reset@-1:" }, seen);
+                "Remove@1:a,b", "Remove@-1:c", "Reset@-1:", "Add@0:n0,n1", "Add@0:n2,n3" }, seen);
+            Assert.Equal(new[] { "n2", "n3", "n0", "n1" }, list);
         }
 
         [Fact]

@@ -67,6 +67,12 @@ namespace FolderColorPicker.Tests.Core
             Assert.True(canceled);
             Assert.InRange(atCancel, 1, 500);
             Assert.Equal(atCancel, output.Length);
+
+            canceled = false;
+            var next = helper.SendGETRequestWithResponse(root + "files/data");
+            Assert.False(canceled);
+            Assert.False(helper.IsDownloadCanceled);
+            Assert.Equal(Body, ((MemoryStream)next.Data).ToArray());
         }
 
         [Fact]
