@@ -178,7 +178,10 @@ namespace FolderColorPicker
             }
 
             if (SelectedFolders.Count == 0)
+            {
                 Application.Current.Shutdown();
+                return;
+            }
 
             //Show main ui
             // Pages are resources under the path they have in the project; the leading slash keeps
@@ -266,9 +269,11 @@ namespace FolderColorPicker
                 try
                 {
                     // Every argument is wrapped in quotes again so that paths containing spaces
-                    // stay as single arguments. For example, the arguments C:\A B and /c:Red
-                    // become "C:\A B" "/c:Red".
-                    ProcessStartInfo processInfo = new ProcessStartInfo(Assembly.GetExecutingAssembly().Location, "\"" + String.Join("\" \"", e.Args) + "\"");
+                    // stay as single arguments, and trailing backslashes are doubled so they do not
+                    // escape the closing quote. For example, the arguments C:\A B, D:\ and /c:Red
+                    // become "C:\A B" "D:\\" "/c:Red".
+                    ProcessStartInfo processInfo = new ProcessStartInfo(Assembly.GetExecutingAssembly().Location,
+                        "\"" + String.Join("\" \"", e.Args.Select(arg => System.Text.RegularExpressions.Regex.Replace(arg, @"(\\+)$", "$1$1"))) + "\"");
                     processInfo.Verb = "runas";
                     Process.Start(processInfo);
                 }

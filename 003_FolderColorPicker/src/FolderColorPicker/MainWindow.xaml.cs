@@ -90,9 +90,8 @@ namespace FolderColorPicker
             Loaded += MainWindow_Loaded;
             FolderColorsPanel.ColorizingInvoked += ColorsPanel_ColorizingInvoked;
 
-            // Both major above 5 and minor above 0 must hold, so a version whose minor number is 0
-            // skips setting the icon even when its major number is higher.
-            if (Environment.OSVersion.Version.Major > 5 && Environment.OSVersion.Version.Minor > 0) {
+            // Windows 7 (6.1) and later, Windows 10 (10.0) included.
+            if (Environment.OSVersion.Version >= new Version(6, 1)) {
                 Icon = BitmapFrame.Create(new Uri("pack://application:,,,/folder-colorizer.ico", UriKind.RelativeOrAbsolute));
                 if (Application.Current.MainWindow != null) {
                     ApplicationIcon = Application.Current.MainWindow.Icon;
@@ -213,9 +212,10 @@ namespace FolderColorPicker
                 try {
                     _iconBitmaps = FolderService.ExtractIcon(_folderInfo.Value.IconFile, _folderInfo.Value.IconIndex);
                 } catch {
+                    // A folder whose icon cannot be read is not recoloured with the previous
+                    // folder's icon.
+                    _iconBitmaps = null;
                 }
-                // If extraction throws, _iconBitmaps keeps the value from the previous folder, and
-                // that icon is what gets recoloured.
                 if (_iconBitmaps != null) {
                     // Will contain the best cuality icon in a Windows native bitmap.
                     var bestIcon = TheBestIcon(_iconBitmaps);
@@ -246,7 +246,7 @@ namespace FolderColorPicker
         }
 
         private void ColorizeFolder(bool fromToken, bool dontCountColorChange) {
-            if (!_folderInfo.HasValue || !(App.HasColor)) return;
+            if (!_folderInfo.HasValue || !(App.HasColor) || (_iconBitmaps == null && App.Color != Color.Transparent)) return;
             // Without an active licence nothing is written, and no shell refresh timer is started.
             if (!LicenseManager.Instance.ActivationStatus(false)) return;
 
@@ -369,11 +369,11 @@ namespace FolderColorPicker
             IconFrame returnValue = null;
             foreach (var icon in ib)
             {
-                // Only 256-pixel frames are considered; among them the deepest bit depth wins, and
-                // if none exist null is returned and the caller's .Icon access throws.
-                if (icon.Size.Width != 256) continue;
+                // The largest frame wins (256 pixels where the icon has one), and among frames of
+                // that size the deepest bit depth.
+                if (returnValue != null && icon.Size.Width < returnValue.Size.Width) continue;
 
-                if (returnValue == null || icon.BitDepth > returnValue.BitDepth) returnValue = icon;
+                if (returnValue == null || icon.Size.Width > returnValue.Size.Width || icon.BitDepth > returnValue.BitDepth) returnValue = icon;
             }
 
             return returnValue;

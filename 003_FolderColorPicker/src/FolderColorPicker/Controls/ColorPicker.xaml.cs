@@ -59,7 +59,7 @@ namespace FolderColorPicker.Controls
                     // IsValidColor but are ignored here.
                     if (value.Length == 6)
                     {
-                        if (IsValidColor(value))
+                        if (IsValidColor(value) && !System.Drawing.Color.FromName(value).IsKnownColor)
                         {
                             // The text is stored before the brightness check. When every channel
                             // is 50 or below, SelectedColor, HSV and the slider keep their
@@ -256,9 +256,11 @@ namespace FolderColorPicker.Controls
             int width = 128;
             int height = 5;
 
+            _pBitmap?.Dispose();
             _pBitmap = new System.Drawing.Bitmap(width, height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
 
             Graphics g = Graphics.FromImage(_pBitmap);
+            g.Dispose();
 
             var h = SelectedHsvColor;
 
@@ -453,10 +455,10 @@ namespace FolderColorPicker.Controls
         {
             var btnPreset = sender as Button;
             String name = btnPreset.Tag.ToString();
-            // A preset's Tag must be exactly six hex digits, without '#'.
+            // A preset's Tag must be exactly six hex digits, without '#'; a colour name is ignored.
             if (name.Length == 6)
             {
-                if ((IsValidColor(name))){
+                if ((IsValidColor(name)) && !System.Drawing.Color.FromName(name).IsKnownColor){
 
                     System.Drawing.Color color = System.Drawing.ColorTranslator.FromHtml("#" + name);
 

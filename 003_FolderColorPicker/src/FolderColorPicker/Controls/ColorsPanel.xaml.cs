@@ -158,6 +158,7 @@ namespace FolderColorPicker.Controls
                         {
                             BindingOperations.ClearBinding(colorView, ColorViewControl.OriginalFolderIconBitmapProperty);
                             colorView.RemoveInvoked -= OnColorViewRemoveInvoked;
+                            colorView.DoubleClick -= OnColorViewDoubleClick;
                             ColorsWrapPanel.Children.RemoveAt(index);
                         }
                     }
