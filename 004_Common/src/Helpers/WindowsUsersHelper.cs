@@ -7,13 +7,13 @@ namespace Common.Helpers
         #region Methods
 
         /// <summary>
-        /// Reads the owner SID of the current token; the identity is disposed before returning.
+        /// Reads the user SID of the current token; the identity is disposed before returning.
         /// </summary>
         public static string GetCurrenUserSid()
         {
             using (WindowsIdentity identity = WindowsIdentity.GetCurrent())
             {
-                return identity.Owner.Value;
+                return identity.User.Value;
             }
         }
 

@@ -24,6 +24,8 @@ namespace Common.Images {
                 using (var ms = new MemoryStream()) {
                     // Saved as PNG to keep transparency.
                     bitmap.Save(ms, ImageFormat.Png);
+                    // Save leaves the stream at its end; decoding reads from the start.
+                    ms.Position = 0;
 
                     output.BeginInit();
                     // OnLoad decodes during EndInit, so the stream can be disposed when the using

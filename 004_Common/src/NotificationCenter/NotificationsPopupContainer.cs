@@ -55,7 +55,9 @@ namespace Common.NotificationCenter {
                             // The panel starts pushed down by the new element's height and slides
                             // back to a zero margin over 300 ms, so the stack appears to rise as
                             // the new notice enters.
-                            stackPanelContainer.Margin = new Thickness(0, 0, 0, -newElement.Height);
+                            // An auto-sized notice has no Height, so the measured height is used.
+                            newElement.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
+                            stackPanelContainer.Margin = new Thickness(0, 0, 0, -newElement.DesiredSize.Height);
                             RaiseParentWindowVisibilityStateRequested(true);
                             stackPanelContainer.Children.Add(newElement);
                             newElement.Opacity = 0;

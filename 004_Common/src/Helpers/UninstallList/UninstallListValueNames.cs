@@ -88,7 +88,9 @@ namespace Common.Helpers.UninstallList
                             dump.Add(valNames[valNameIndex]);
                         }
                     }
+                    subKey.Close();
                 }
+                scopesRegKeys[scopeRegKeyIndex].Close();
             }
 
             // Sort uses the default string comparer, which is culture-sensitive, so the order can
