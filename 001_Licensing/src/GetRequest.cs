@@ -32,9 +32,9 @@ namespace Licensing {
                     this.HttpRequest.UserAgent = this.UserAgent;
                 }
 
-                // HttpWebRequest throws WebException for non-success status codes, so those go to
-                // OnFailed, not OnCompleted.
-                using (WebResponse response = this.HttpRequest.GetResponse()) {
+                // Non-success status codes reach OnCompleted with the service's body too; only
+                // failures without a response go to OnFailed.
+                using (WebResponse response = GetResponse(this.HttpRequest)) {
                     using (Stream responseStream = response.GetResponseStream()) {
                         using (MemoryStream buffer = new MemoryStream()) {
                             if (responseStream == null) {

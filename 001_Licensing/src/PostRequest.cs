@@ -62,7 +62,7 @@ namespace Licensing {
                     }
                 }
 
-                using (WebResponse response = this.HttpRequest.GetResponse()) {
+                using (WebResponse response = GetResponse(this.HttpRequest)) {
                     using (Stream responseStream = response.GetResponseStream()) {
                         using (MemoryStream buffer = new MemoryStream()) {
                             if (responseStream == null) {

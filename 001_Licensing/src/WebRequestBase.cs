@@ -42,6 +42,18 @@ namespace Licensing {
 
         protected abstract void Execute();
 
+        /// <summary>
+        /// A 4xx or 5xx status makes GetResponse throw; the response it carries still holds the
+        /// service's body, so it is handed on like any other.
+        /// </summary>
+        protected static WebResponse GetResponse(HttpWebRequest request) {
+            try {
+                return request.GetResponse();
+            } catch (WebException ex) when (ex.Response != null) {
+                return ex.Response;
+            }
+        }
+
         protected void OnCompleted(Stream stream, string message, HttpStatusCode status) {
             SuccessDelegate?.Invoke(stream, message, status);
         }

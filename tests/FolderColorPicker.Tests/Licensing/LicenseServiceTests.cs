@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using Licensing;
 using LicenseService;
 using Xunit;
@@ -106,6 +107,21 @@ namespace FolderColorPicker.Tests.Licensing
             Assert.False(raised);
             Assert.Null(client.GetLicenseSettings());
             Assert.Equal(0, service.RequestCount);
+        }
+
+        [Fact]
+        public void Requests_HandOnTheBodyOfAnErrorStatus()
+        {
+            foreach (WebRequestBase request in new WebRequestBase[] { new PostRequest(url + "/unknown") { Data = new byte[0] }, new GetRequest(url + "/unknown") })
+            {
+                var status = HttpStatusCode.OK;
+                string message = null;
+                request.SuccessDelegate += (stream, text, code) => { status = code; message = text; };
+                request.FailedDelegate += e => message = e.Message;
+                request.ExecuteRequest();
+                Assert.Equal(HttpStatusCode.NotFound, status);
+                Assert.Contains("Unknown endpoint", message);
+            }
         }
 
         [Fact]
