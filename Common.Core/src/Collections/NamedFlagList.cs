@@ -34,13 +34,13 @@ namespace Common.Core.Collections
         /// A target list passed in is cleared and refilled, so its old contents are lost; each flag
         /// is copied, not shared.
         /// </summary>
-        public NamedFlagList Clone(NamedFlagList newLangList = null)
+        public NamedFlagList Clone(NamedFlagList targetList = null)
         {
-            NamedFlagList listRes = newLangList ?? new NamedFlagList(Count);
+            NamedFlagList listRes = targetList ?? new NamedFlagList(Count);
             listRes.Clear();
-            foreach (NamedFlag langValue in this)
+            foreach (NamedFlag flag in this)
             {
-                listRes.Add(langValue.Clone());
+                listRes.Add(flag.Clone());
             }
 
             return listRes;

@@ -33,13 +33,13 @@ namespace Common.Core.Collections
         /// A target list passed in is cleared first; items are copied, but Flag values of reference
         /// type stay shared.
         /// </summary>
-        public NamedGenericList<T> Clone(NamedGenericList<T> newLangList = null)
+        public NamedGenericList<T> Clone(NamedGenericList<T> targetList = null)
         {
-            NamedGenericList<T> listRes = newLangList ?? new NamedGenericList<T>(Count);
+            NamedGenericList<T> listRes = targetList ?? new NamedGenericList<T>(Count);
             listRes.Clear();
-            foreach (NamedGenericFlag<T> langValue in this)
+            foreach (NamedGenericFlag<T> flag in this)
             {
-                listRes.Add(langValue.Clone());
+                listRes.Add(flag.Clone());
             }
 
             return listRes;

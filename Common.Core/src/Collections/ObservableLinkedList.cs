@@ -99,7 +99,7 @@ namespace Common.Core.Collections
         {
             // Only the non-generic enumerator is exposed; iterating while the list changes throws
             // from the inner list.
-            return ((IEnumerable)mUnderLyingLinkedList).GetEnumerator();
+            return mUnderLyingLinkedList.GetEnumerator();
         }
 
         #endregion
@@ -121,9 +121,9 @@ namespace Common.Core.Collections
         public LinkedListNode<T> AddAfter(LinkedListNode<T> prevNode, T value)
         {
             // Add and Remove events carry the item but no index.
-            LinkedListNode<T> nextNode = mUnderLyingLinkedList.AddAfter(prevNode, value);
+            LinkedListNode<T> newNode = mUnderLyingLinkedList.AddAfter(prevNode, value);
             this.RaiseNotifyCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, value));
-            return nextNode;
+            return newNode;
         }
 
         /// <summary>
@@ -381,17 +381,17 @@ namespace Common.Core.Collections
         /// <summary>
         /// Occurs when the collection changes.
         /// </summary>
-        /// <param name="action">
-        /// The action.
+        /// <param name="e">
+        /// The event arguments.
         /// </param>
-        protected virtual void RaiseNotifyCollectionChanged(NotifyCollectionChangedEventArgs action)
+        protected virtual void RaiseNotifyCollectionChanged(NotifyCollectionChangedEventArgs e)
         {
             // The handler is copied to a local so a listener unsubscribing between the check and
             // the call cannot leave a null.
             NotifyCollectionChangedEventHandler handler = CollectionChanged;
             if (handler != null)
             {
-                handler(this, action);
+                handler(this, e);
             }
         }
 

@@ -140,16 +140,16 @@ namespace Common.Core.Collections
         #region Methods
 
         /// <summary>
-        /// Occurrs when the collection changes.
+        /// Occurs when the collection changes.
         /// </summary>
-        /// <param name="action">
-        /// The action.
+        /// <param name="e">
+        /// The event arguments.
         /// </param>
-        protected virtual void RaiseNotifyCollectionChanged(NotifyCollectionChangedEventArgs action)
+        protected virtual void RaiseNotifyCollectionChanged(NotifyCollectionChangedEventArgs e)
         {
             if (CollectionChanged != null)
             {
-                CollectionChanged(this, action);
+                CollectionChanged(this, e);
             }
         }
 

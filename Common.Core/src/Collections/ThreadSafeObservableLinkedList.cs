@@ -34,29 +34,26 @@ namespace Common.Core.Collections
                 // correctly.
                 foreach (Delegate currentHandler in handler.GetInvocationList())
                 {
-                    Action action = null;
+                    var notifyCollectionChangedEventHandler = (NotifyCollectionChangedEventHandler)currentHandler;
+                    // Only handlers whose target is a DispatcherObject can be sent to their
+                    // own thread; all others run at once on the calling thread.
+                    var dispatcherObject = notifyCollectionChangedEventHandler.Target as DispatcherObject;
+                    if (dispatcherObject != null)
                     {
-                        var notifyCollectionChangedEventHandler = (NotifyCollectionChangedEventHandler)currentHandler;
-                        // Only handlers whose target is a DispatcherObject can be sent to their
-                        // own thread; all others run at once on the calling thread.
-                        var dispatcherObject = notifyCollectionChangedEventHandler.Target as DispatcherObject;
-                        if (dispatcherObject != null)
+                        var dispatcher = dispatcherObject.Dispatcher;
+                        if (dispatcher != null && !dispatcher.CheckAccess())
                         {
-                            var dispatcher = dispatcherObject.Dispatcher;
-                            if (dispatcher != null && !dispatcher.CheckAccess())
-                            {
-                                // A handler off its own thread gets a queued Reset instead of the
-                                // real change, because the list may have changed by the time it
-                                // runs.
-                                dispatcher.BeginInvoke(DispatcherPriority.DataBind, action = () => notifyCollectionChangedEventHandler(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset)));
-                                continue;
-                            }
+                            // A handler off its own thread gets a queued Reset instead of the
+                            // real change, because the list may have changed by the time it
+                            // runs.
+                            dispatcher.BeginInvoke(DispatcherPriority.DataBind, new Action(() => notifyCollectionChangedEventHandler(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset))));
+                            continue;
                         }
-
-                        // Handlers on their own thread, or with no dispatcher, get the real event
-                        // at once.
-                        notifyCollectionChangedEventHandler(this, e);
                     }
+
+                    // Handlers on their own thread, or with no dispatcher, get the real event
+                    // at once.
+                    notifyCollectionChangedEventHandler(this, e);
                 }
             }
         }

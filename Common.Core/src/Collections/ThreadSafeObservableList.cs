@@ -34,28 +34,25 @@ namespace Common.Core.Collections
                 // handled correctly.
                 foreach (Delegate currentHandler in handler.GetInvocationList())
                 {
-                    Action action = null;
+                    var notifyCollectionChangedEventHandler = (NotifyCollectionChangedEventHandler)currentHandler;
+                    // Only handlers whose target is a DispatcherObject are sent to their own
+                    // thread; others run at once on the caller.
+                    var dispatcherObject = notifyCollectionChangedEventHandler.Target as DispatcherObject;
+                    if (dispatcherObject != null)
                     {
-                        var notifyCollectionChangedEventHandler = (NotifyCollectionChangedEventHandler)currentHandler;
-                        // Only handlers whose target is a DispatcherObject are sent to their own
-                        // thread; others run at once on the caller.
-                        var dispatcherObject = notifyCollectionChangedEventHandler.Target as DispatcherObject;
-                        if (dispatcherObject != null)
+                        var dispatcher = dispatcherObject.Dispatcher;
+                        if (dispatcher != null && !dispatcher.CheckAccess())
                         {
-                            var dispatcher = dispatcherObject.Dispatcher;
-                            if (dispatcher != null && !dispatcher.CheckAccess())
-                            {
-                                // The queued handler gets Reset, not the real event, because
-                                // indexes may be stale by the time it runs.
-                                dispatcher.BeginInvoke(DispatcherPriority.DataBind, action = () => notifyCollectionChangedEventHandler(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset)));
-                                continue;
-                            }
+                            // The queued handler gets Reset, not the real event, because
+                            // indexes may be stale by the time it runs.
+                            dispatcher.BeginInvoke(DispatcherPriority.DataBind, new Action(() => notifyCollectionChangedEventHandler(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset))));
+                            continue;
                         }
-
-                        // Handlers on their own thread, or with no dispatcher, get the exact event
-                        // at once.
-                        notifyCollectionChangedEventHandler(this, e);
                     }
+
+                    // Handlers on their own thread, or with no dispatcher, get the exact event
+                    // at once.
+                    notifyCollectionChangedEventHandler(this, e);
                 }
             }
         }

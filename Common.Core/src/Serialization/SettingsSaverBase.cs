@@ -42,12 +42,12 @@ namespace Common.Core.Serialization
         }
 
         private List<SettingsSaverBase> childSavers = new List<SettingsSaverBase>();
-        private MemorizationType successfullSaverIndexMemorization;
+        private MemorizationType successfulSaverIndexMemorization;
         private int successfulLoadSaverIndex = -1;
         private int successfulSaveSaverIndex = -1;
 
         public virtual List<SettingsSaverBase> ChildSavers { get { return childSavers; } set { childSavers = value; } }
-        public MemorizationType SuccessfullSaverIndexMemorization { get { return successfullSaverIndexMemorization; } set { successfullSaverIndexMemorization = value; } }
+        public MemorizationType SuccessfulSaverIndexMemorization { get { return successfulSaverIndexMemorization; } set { successfulSaverIndexMemorization = value; } }
         
         protected int SuccessfulLoadSaverIndex { get { return successfulLoadSaverIndex; } set { successfulLoadSaverIndex = value; } }
         protected int SuccessfulSaveSaverIndex { get { return successfulSaveSaverIndex; } set { successfulSaveSaverIndex = value; } }
@@ -59,7 +59,7 @@ namespace Common.Core.Serialization
             int i;
             // A remembered load index is tried first only for OnlyLoad, DifferentLoadAndSave and
             // SameLoadAndSave, and only after a previous load succeeded.
-            if (SuccessfullSaverIndexMemorization != MemorizationType.None && SuccessfullSaverIndexMemorization != MemorizationType.OnlySave && SuccessfulLoadSaverIndex >= 0)
+            if (SuccessfulSaverIndexMemorization != MemorizationType.None && SuccessfulSaverIndexMemorization != MemorizationType.OnlySave && SuccessfulLoadSaverIndex >= 0)
             {
                 i = SuccessfulLoadSaverIndex;
                 result = ChildSavers[i].LoadSettings(settingsType, path);
@@ -74,7 +74,7 @@ namespace Common.Core.Serialization
                 // The loop increments i once more after the successful call, so the winning saver
                 // is at i - 1; with savers A, B where B succeeds, i ends at 2 and 1 is stored.
                 SuccessfulLoadSaverIndex = result == null ? -1 : i - 1;
-                if (SuccessfullSaverIndexMemorization == MemorizationType.SameLoadAndSave)
+                if (SuccessfulSaverIndexMemorization == MemorizationType.SameLoadAndSave)
                     SuccessfulSaveSaverIndex = SuccessfulLoadSaverIndex;
             }
 
@@ -87,7 +87,7 @@ namespace Common.Core.Serialization
             int i;
             // A remembered save index is used only for OnlySave, DifferentLoadAndSave and
             // SameLoadAndSave; None and OnlyLoad always scan from the first saver.
-            if (SuccessfullSaverIndexMemorization != MemorizationType.None && SuccessfullSaverIndexMemorization != MemorizationType.OnlyLoad && SuccessfulSaveSaverIndex >= 0)
+            if (SuccessfulSaverIndexMemorization != MemorizationType.None && SuccessfulSaverIndexMemorization != MemorizationType.OnlyLoad && SuccessfulSaveSaverIndex >= 0)
             {
                 i = SuccessfulSaveSaverIndex;
                 result = ChildSavers[i].SaveSettings(settingsObject, path);
@@ -99,7 +99,7 @@ namespace Common.Core.Serialization
 
                 // A failed scan resets the index to -1 so the next call scans every saver again.
                 SuccessfulSaveSaverIndex = result ? i - 1 : -1;
-                if (SuccessfullSaverIndexMemorization == MemorizationType.SameLoadAndSave)
+                if (SuccessfulSaverIndexMemorization == MemorizationType.SameLoadAndSave)
                     SuccessfulLoadSaverIndex = SuccessfulSaveSaverIndex;
             }
 

@@ -7,7 +7,7 @@ namespace FolderColorPicker.Tests.Core
 {
     public class ComparisonTests
     {
-        class AtLeast : AsLongSimleCompareExpression
+        class AtLeast : AsLongSimpleCompareExpression
         {
             public long Min;
             public override bool Compare(long value) { return value >= Min; }

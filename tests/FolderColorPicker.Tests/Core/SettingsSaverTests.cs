@@ -19,7 +19,7 @@ namespace FolderColorPicker.Tests.Core
         {
             failing = new CountingSaver();
             working = new CountingSaver { CanLoad = true, CanSave = true };
-            var saver = new PrioritySettingsSaver { SuccessfullSaverIndexMemorization = memo };
+            var saver = new PrioritySettingsSaver { SuccessfulSaverIndexMemorization = memo };
             saver.ChildSavers.Add(failing);
             saver.ChildSavers.Add(working);
             return saver;

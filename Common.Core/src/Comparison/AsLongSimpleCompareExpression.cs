@@ -4,7 +4,7 @@ namespace Common.Core.Comparison
     /// <summary>
     /// The as long simle compare expression.
     /// </summary>
-    public abstract class AsLongSimleCompareExpression : SimpleCompareExpression
+    public abstract class AsLongSimpleCompareExpression : SimpleCompareExpression
     {
         #region Public Methods and Operators
 
