@@ -54,9 +54,9 @@ namespace Common.Animations
             return (PinnedToElementTimelineList)base.ApplyCustomTimeline(timeline, targetProperty, onCompleted);
         }
 
-        public new PinnedToElementTimelineList Wait(int milisecondsDuration, FillBehavior fillBehavior = FillBehavior.HoldEnd)
+        public new PinnedToElementTimelineList Wait(int millisecondsDuration, FillBehavior fillBehavior = FillBehavior.HoldEnd)
         {
-            return (PinnedToElementTimelineList)base.Wait(milisecondsDuration, fillBehavior);
+            return (PinnedToElementTimelineList)base.Wait(millisecondsDuration, fillBehavior);
         }
 
         public new PinnedToElementTimelineList Wait(Duration duration, FillBehavior fillBehavior = FillBehavior.HoldEnd)
@@ -66,11 +66,11 @@ namespace Common.Animations
 
         #endregion Public properties
 
-        #region Link 2 Public Methods
+        #region Public Methods
 
-        public PinnedToElementTimelineList LinearFadeIn(int milisecondsDuration, FillBehavior fillBehavior = FillBehavior.HoldEnd)
+        public PinnedToElementTimelineList LinearFadeIn(int millisecondsDuration, FillBehavior fillBehavior = FillBehavior.HoldEnd)
         {
-            return LinearFadeIn(new Duration(TimeSpan.FromMilliseconds(milisecondsDuration)), fillBehavior);
+            return LinearFadeIn(new Duration(TimeSpan.FromMilliseconds(millisecondsDuration)), fillBehavior);
         }
 
         public PinnedToElementTimelineList LinearFadeIn(Duration duration, FillBehavior fillBehavior = FillBehavior.HoldEnd)
@@ -78,9 +78,9 @@ namespace Common.Animations
             return LinearFadeTo(duration, 1, fillBehavior);
         }
 
-        public PinnedToElementTimelineList LinearFadeOut(int milisecondsDuration, FillBehavior fillBehavior = FillBehavior.HoldEnd)
+        public PinnedToElementTimelineList LinearFadeOut(int millisecondsDuration, FillBehavior fillBehavior = FillBehavior.HoldEnd)
         {
-            return LinearFadeOut(new Duration(TimeSpan.FromMilliseconds(milisecondsDuration)), fillBehavior);
+            return LinearFadeOut(new Duration(TimeSpan.FromMilliseconds(millisecondsDuration)), fillBehavior);
         }
 
         public PinnedToElementTimelineList LinearFadeOut(Duration duration, FillBehavior fillBehavior = FillBehavior.HoldEnd)
@@ -88,19 +88,13 @@ namespace Common.Animations
             return LinearFadeTo(duration, 0d, fillBehavior);
         }
 
-        public PinnedToElementTimelineList LinearFadeTo(int milisecondsDuration, double opacity, FillBehavior fillBehavior = FillBehavior.HoldEnd)
+        public PinnedToElementTimelineList LinearFadeTo(int millisecondsDuration, double opacity, FillBehavior fillBehavior = FillBehavior.HoldEnd)
         {
-            return LinearFadeTo(new Duration(TimeSpan.FromMilliseconds(milisecondsDuration)), opacity, fillBehavior);
+            return LinearFadeTo(new Duration(TimeSpan.FromMilliseconds(millisecondsDuration)), opacity, fillBehavior);
         }
 
-        /// <summary>
-        /// The target opacity is copied into a local before the lambda captures it, so the
-        /// Completed handler writes exactly the value this step animated to.
-        /// </summary>
         public PinnedToElementTimelineList LinearFadeTo(Duration duration, double opacity, FillBehavior fillBehavior = FillBehavior.HoldEnd)
         {
-            var aggregatorOpacity = opacity;
-
             // Only a To value is given, so the animation starts from whatever opacity the element
             // has when this step begins, not when this method is called.
             var da = new DoubleAnimation(opacity, duration);
@@ -110,7 +104,7 @@ namespace Common.Animations
             //We should manually change opacity's value
             if (fillBehavior == FillBehavior.Stop)
             {
-                da.Completed += (s, e) => AssociatedFrameworkElement.Opacity = aggregatorOpacity;
+                da.Completed += (s, e) => AssociatedFrameworkElement.Opacity = opacity;
             }
 
             Add(da);
@@ -118,9 +112,9 @@ namespace Common.Animations
             return this;
         }
 
-        public PinnedToElementTimelineList EasingFadeIn(int milisecondsDuration, IEasingFunction easingFunction, FillBehavior fillBehavior = FillBehavior.HoldEnd)
+        public PinnedToElementTimelineList EasingFadeIn(int millisecondsDuration, IEasingFunction easingFunction, FillBehavior fillBehavior = FillBehavior.HoldEnd)
         {
-            return EasingFadeIn(new Duration(TimeSpan.FromMilliseconds(milisecondsDuration)), easingFunction, fillBehavior);
+            return EasingFadeIn(new Duration(TimeSpan.FromMilliseconds(millisecondsDuration)), easingFunction, fillBehavior);
         }
 
         public PinnedToElementTimelineList EasingFadeIn(Duration duration, IEasingFunction easingFunction, FillBehavior fillBehavior = FillBehavior.HoldEnd)
@@ -128,9 +122,9 @@ namespace Common.Animations
             return EasingFadeTo(duration, 1d, easingFunction, fillBehavior);
         }
 
-        public PinnedToElementTimelineList EasingFadeOut(int milisecondsDuration, IEasingFunction easingFunction, FillBehavior fillBehavior = FillBehavior.HoldEnd)
+        public PinnedToElementTimelineList EasingFadeOut(int millisecondsDuration, IEasingFunction easingFunction, FillBehavior fillBehavior = FillBehavior.HoldEnd)
         {
-            return EasingFadeOut(new Duration(TimeSpan.FromMilliseconds(milisecondsDuration)), easingFunction, fillBehavior);
+            return EasingFadeOut(new Duration(TimeSpan.FromMilliseconds(millisecondsDuration)), easingFunction, fillBehavior);
         }
 
         public PinnedToElementTimelineList EasingFadeOut(Duration duration, IEasingFunction easingFunction, FillBehavior fillBehavior = FillBehavior.HoldEnd)
@@ -138,9 +132,9 @@ namespace Common.Animations
             return EasingFadeTo(duration, 0d, easingFunction, fillBehavior);
         }
 
-        public PinnedToElementTimelineList EasingFadeTo(int milisecondsDuration, double opacity, IEasingFunction easingFunction, FillBehavior fillBehavior = FillBehavior.HoldEnd)
+        public PinnedToElementTimelineList EasingFadeTo(int millisecondsDuration, double opacity, IEasingFunction easingFunction, FillBehavior fillBehavior = FillBehavior.HoldEnd)
         {
-            return EasingFadeTo(new Duration(TimeSpan.FromMilliseconds(milisecondsDuration)), opacity, easingFunction, fillBehavior);
+            return EasingFadeTo(new Duration(TimeSpan.FromMilliseconds(millisecondsDuration)), opacity, easingFunction, fillBehavior);
         }
 
         /// <summary>
@@ -149,19 +143,17 @@ namespace Common.Animations
         /// </summary>
         public PinnedToElementTimelineList EasingFadeTo(Duration duration, double opacity, IEasingFunction easingFunction, FillBehavior fillBehavior = FillBehavior.HoldEnd)
         {
-            var aggregatorOpacity = opacity;
-
             var dua = new DoubleAnimationUsingKeyFrames();
             dua.Duration = duration;
             // If easingFunction is null, the key frame interpolates without easing.
-            var keyFrameZIndex = dua.KeyFrames.Add(new EasingDoubleKeyFrame(opacity, KeyTime.Uniform, easingFunction));
+            dua.KeyFrames.Add(new EasingDoubleKeyFrame(opacity, KeyTime.Uniform, easingFunction));
             dua.FillBehavior = fillBehavior;
             Storyboard.SetTargetProperty(dua, new PropertyPath("(FrameworkElement.Opacity)"));
 
             //We should manually change opacity's value
             if (fillBehavior == FillBehavior.Stop)
             {
-                dua.Completed += (s, e) => AssociatedFrameworkElement.Opacity = aggregatorOpacity;
+                dua.Completed += (s, e) => AssociatedFrameworkElement.Opacity = opacity;
             }
 
             Add(dua);
@@ -169,9 +161,9 @@ namespace Common.Animations
             return this;
         }
 
-        public PinnedToElementTimelineList LinearSizeSlideTo(int milisecondsDuration, double width = -1, double height = -1, FillBehavior fillBehavior = FillBehavior.HoldEnd)
+        public PinnedToElementTimelineList LinearSizeSlideTo(int millisecondsDuration, double width = -1, double height = -1, FillBehavior fillBehavior = FillBehavior.HoldEnd)
         {
-            return LinearSizeSlideTo(new Duration(TimeSpan.FromMilliseconds(milisecondsDuration)), width, height, fillBehavior);
+            return LinearSizeSlideTo(new Duration(TimeSpan.FromMilliseconds(millisecondsDuration)), width, height, fillBehavior);
         }
 
         /// <summary>
@@ -181,11 +173,8 @@ namespace Common.Animations
         /// </summary>
         public PinnedToElementTimelineList LinearSizeSlideTo(Duration duration, double width = -1, double height = -1, FillBehavior fillBehavior = FillBehavior.HoldEnd)
         {
-            var aggregatorWidth = width;
-            var aggregatorHeight = height;
-
             var pt = new ParallelTimeline();
-            if (aggregatorWidth >= 0)
+            if (width >= 0)
             {
                 DoubleAnimation widthDoubleAnimation;
                 // An element with auto size has Width or Height set to NaN, and an animation
@@ -196,11 +185,11 @@ namespace Common.Animations
                 {
                     // An explicit Width exists, so a To-only animation can start from the current
                     // value at play time.
-                    widthDoubleAnimation = new DoubleAnimation(aggregatorWidth, duration);
+                    widthDoubleAnimation = new DoubleAnimation(width, duration);
                 }
                 else
                 {
-                    widthDoubleAnimation = new DoubleAnimation(AssociatedFrameworkElement.ActualWidth, aggregatorWidth, duration);
+                    widthDoubleAnimation = new DoubleAnimation(AssociatedFrameworkElement.ActualWidth, width, duration);
                 }
                 widthDoubleAnimation.FillBehavior = fillBehavior;
                 Storyboard.SetTargetProperty(widthDoubleAnimation, new PropertyPath("(FrameworkElement.Width)"));
@@ -210,22 +199,22 @@ namespace Common.Animations
                 {
                     // The width and height values are captured at call time and restored on
                     // Completed, so the Stop fill does not snap the size back.
-                    widthDoubleAnimation.Completed += (s, e) => AssociatedFrameworkElement.Width = aggregatorWidth;
+                    widthDoubleAnimation.Completed += (s, e) => AssociatedFrameworkElement.Width = width;
                 }
 
                 pt.Children.Add(widthDoubleAnimation);
             }
 
-            if (aggregatorHeight >= 0)
+            if (height >= 0)
             {
                 DoubleAnimation heightDoubleAnimation;
                 if (!double.IsNaN(AssociatedFrameworkElement.Height))
                 {
-                    heightDoubleAnimation = new DoubleAnimation(aggregatorHeight, duration);
+                    heightDoubleAnimation = new DoubleAnimation(height, duration);
                 }
                 else
                 {
-                    heightDoubleAnimation = new DoubleAnimation(AssociatedFrameworkElement.ActualHeight, aggregatorHeight, duration);
+                    heightDoubleAnimation = new DoubleAnimation(AssociatedFrameworkElement.ActualHeight, height, duration);
                 }
                 heightDoubleAnimation.FillBehavior = fillBehavior;
                 Storyboard.SetTargetProperty(heightDoubleAnimation, new PropertyPath("(FrameworkElement.Height)"));
@@ -233,7 +222,7 @@ namespace Common.Animations
                 //We should manually change width and height values
                 if (fillBehavior == FillBehavior.Stop)
                 {
-                    heightDoubleAnimation.Completed += (s, e) => AssociatedFrameworkElement.Height = aggregatorHeight;
+                    heightDoubleAnimation.Completed += (s, e) => AssociatedFrameworkElement.Height = height;
                 }
 
                 pt.Children.Add(heightDoubleAnimation);
@@ -244,8 +233,7 @@ namespace Common.Animations
             // group makes width and height run together as one step.
             if (pt.Children.Count == 1)
             {
-                var element = pt.Children[0];
-                Add(element);
+                Add(pt.Children[0]);
             }
             else if (pt.Children.Count > 1)
             {
@@ -258,9 +246,9 @@ namespace Common.Animations
         /// <summary>
         /// A single easing function is applied to both width and height.
         /// </summary>
-        public PinnedToElementTimelineList EasingSizeSlideTo(int milisecondsDuration, double width = -1, double height = -1, IEasingFunction uniformEasingFunction = null, FillBehavior fillBehavior = FillBehavior.HoldEnd)
+        public PinnedToElementTimelineList EasingSizeSlideTo(int millisecondsDuration, double width = -1, double height = -1, IEasingFunction uniformEasingFunction = null, FillBehavior fillBehavior = FillBehavior.HoldEnd)
         {
-            return EasingSizeSlideTo(new Duration(TimeSpan.FromMilliseconds(milisecondsDuration)), width, height, uniformEasingFunction, uniformEasingFunction, fillBehavior);
+            return EasingSizeSlideTo(new Duration(TimeSpan.FromMilliseconds(millisecondsDuration)), width, height, uniformEasingFunction, uniformEasingFunction, fillBehavior);
         }
 
         public PinnedToElementTimelineList EasingSizeSlideTo(Duration duration, double width = -1, double height = -1, IEasingFunction uniformEasingFunction = null, FillBehavior fillBehavior = FillBehavior.HoldEnd)
@@ -268,9 +256,9 @@ namespace Common.Animations
             return EasingSizeSlideTo(duration, width, height, uniformEasingFunction, uniformEasingFunction, fillBehavior);
         }
 
-        public PinnedToElementTimelineList EasingSizeSlideTo(int milisecondsDuration, double width = -1, double height = -1, IEasingFunction widthEasingFunction = null, IEasingFunction heightEasingFunction = null, FillBehavior fillBehavior = FillBehavior.HoldEnd)
+        public PinnedToElementTimelineList EasingSizeSlideTo(int millisecondsDuration, double width = -1, double height = -1, IEasingFunction widthEasingFunction = null, IEasingFunction heightEasingFunction = null, FillBehavior fillBehavior = FillBehavior.HoldEnd)
         {
-            return EasingSizeSlideTo(new Duration(TimeSpan.FromMilliseconds(milisecondsDuration)), width, height, widthEasingFunction, heightEasingFunction, fillBehavior);
+            return EasingSizeSlideTo(new Duration(TimeSpan.FromMilliseconds(millisecondsDuration)), width, height, widthEasingFunction, heightEasingFunction, fillBehavior);
         }
 
         /// <summary>
@@ -280,11 +268,8 @@ namespace Common.Animations
         /// </summary>
         public PinnedToElementTimelineList EasingSizeSlideTo(Duration duration, double width = -1, double height = -1, IEasingFunction widthEasingFunction = null, IEasingFunction heightEasingFunction = null, FillBehavior fillBehavior = FillBehavior.HoldEnd)
         {
-            var aggregatorWidth = width;
-            var aggregatorHeight = height;
-
             var pt = new ParallelTimeline();
-            if (aggregatorWidth >= 0)
+            if (width >= 0)
             {
                 var widthDoubleAnimationUsingKeyFrames = new DoubleAnimationUsingKeyFrames();
                 widthDoubleAnimationUsingKeyFrames.Duration = duration;
@@ -293,42 +278,42 @@ namespace Common.Animations
                 // value to begin from. That value is measured when the step is built.
                 if (double.IsNaN(AssociatedFrameworkElement.Width))
                 {
-                    var keyFrameZIndexStart = widthDoubleAnimationUsingKeyFrames.KeyFrames.Add(new DiscreteDoubleKeyFrame(AssociatedFrameworkElement.ActualWidth, KeyTime.Paced));
+                    widthDoubleAnimationUsingKeyFrames.KeyFrames.Add(new DiscreteDoubleKeyFrame(AssociatedFrameworkElement.ActualWidth, KeyTime.Paced));
                 }
 
                 // The target frame uses KeyTime.Uniform, so the frames split the duration evenly.
                 // With the extra start frame, a 400 ms step reaches its target at 400 ms, after
                 // the start frame's slot.
-                var keyFrameZIndex = widthDoubleAnimationUsingKeyFrames.KeyFrames.Add(widthEasingFunction != null ? (DoubleKeyFrame)new EasingDoubleKeyFrame(aggregatorWidth, KeyTime.Uniform, widthEasingFunction) : new LinearDoubleKeyFrame(aggregatorWidth, KeyTime.Uniform));
+                widthDoubleAnimationUsingKeyFrames.KeyFrames.Add(widthEasingFunction != null ? (DoubleKeyFrame)new EasingDoubleKeyFrame(width, KeyTime.Uniform, widthEasingFunction) : new LinearDoubleKeyFrame(width, KeyTime.Uniform));
                 widthDoubleAnimationUsingKeyFrames.FillBehavior = fillBehavior;
                 Storyboard.SetTargetProperty(widthDoubleAnimationUsingKeyFrames, new PropertyPath("(FrameworkElement.Width)"));
 
                 //We should manually change width and height values
                 if (fillBehavior == FillBehavior.Stop)
                 {
-                    widthDoubleAnimationUsingKeyFrames.Completed += (s, e) => AssociatedFrameworkElement.Width = aggregatorWidth;
+                    widthDoubleAnimationUsingKeyFrames.Completed += (s, e) => AssociatedFrameworkElement.Width = width;
                 }
 
                 pt.Children.Add(widthDoubleAnimationUsingKeyFrames);
             }
 
-            if (aggregatorHeight >= 0)
+            if (height >= 0)
             {
                 var heightDoubleAnimationUsingKeyFrames = new DoubleAnimationUsingKeyFrames();
                 heightDoubleAnimationUsingKeyFrames.Duration = duration;
                 if (double.IsNaN(AssociatedFrameworkElement.Height))
                 {
-                    var keyFrameZIndexStart = heightDoubleAnimationUsingKeyFrames.KeyFrames.Add(new DiscreteDoubleKeyFrame(AssociatedFrameworkElement.ActualHeight, KeyTime.Paced));
+                    heightDoubleAnimationUsingKeyFrames.KeyFrames.Add(new DiscreteDoubleKeyFrame(AssociatedFrameworkElement.ActualHeight, KeyTime.Paced));
                 }
 
-                var keyFrameZIndex = heightDoubleAnimationUsingKeyFrames.KeyFrames.Add(heightEasingFunction != null ? (DoubleKeyFrame)new EasingDoubleKeyFrame(aggregatorHeight, KeyTime.Uniform, heightEasingFunction) : new LinearDoubleKeyFrame(aggregatorHeight, KeyTime.Uniform));
+                heightDoubleAnimationUsingKeyFrames.KeyFrames.Add(heightEasingFunction != null ? (DoubleKeyFrame)new EasingDoubleKeyFrame(height, KeyTime.Uniform, heightEasingFunction) : new LinearDoubleKeyFrame(height, KeyTime.Uniform));
                 heightDoubleAnimationUsingKeyFrames.FillBehavior = fillBehavior;
                 Storyboard.SetTargetProperty(heightDoubleAnimationUsingKeyFrames, new PropertyPath("(FrameworkElement.Height)"));
 
                 //We should manually change width and height values
                 if (fillBehavior == FillBehavior.Stop)
                 {
-                    heightDoubleAnimationUsingKeyFrames.Completed += (s, e) => AssociatedFrameworkElement.Height = aggregatorHeight;
+                    heightDoubleAnimationUsingKeyFrames.Completed += (s, e) => AssociatedFrameworkElement.Height = height;
                 }
 
                 pt.Children.Add(heightDoubleAnimationUsingKeyFrames);
@@ -338,8 +323,7 @@ namespace Common.Animations
             // added alone, two run in parallel.
             if (pt.Children.Count == 1)
             {
-                var element = pt.Children[0];
-                Add(element);
+                Add(pt.Children[0]);
             }
             else if (pt.Children.Count > 1)
             {
@@ -349,9 +333,9 @@ namespace Common.Animations
             return this;
         }
 
-        public PinnedToElementTimelineList LinearMarginSlideTo(int milisecondsDuration, double? left = null, double? top = null, double? right = null, double? bottom = null, FillBehavior fillBehavior = FillBehavior.HoldEnd)
+        public PinnedToElementTimelineList LinearMarginSlideTo(int millisecondsDuration, double? left = null, double? top = null, double? right = null, double? bottom = null, FillBehavior fillBehavior = FillBehavior.HoldEnd)
         {
-            return LinearMarginSlideTo(new Duration(TimeSpan.FromMilliseconds(milisecondsDuration)), left, top, right, bottom, fillBehavior);
+            return LinearMarginSlideTo(new Duration(TimeSpan.FromMilliseconds(millisecondsDuration)), left, top, right, bottom, fillBehavior);
         }
 
         /// <summary>
@@ -391,9 +375,9 @@ namespace Common.Animations
             return this;
         }
 
-        public PinnedToElementTimelineList EasingMarginSlideTo(int milisecondsDuration, double? left = null, double? top = null, double? right = null, double? bottom = null, IEasingFunction easingFunction = null, FillBehavior fillBehavior = FillBehavior.HoldEnd)
+        public PinnedToElementTimelineList EasingMarginSlideTo(int millisecondsDuration, double? left = null, double? top = null, double? right = null, double? bottom = null, IEasingFunction easingFunction = null, FillBehavior fillBehavior = FillBehavior.HoldEnd)
         {
-            return EasingMarginSlideTo(new Duration(TimeSpan.FromMilliseconds(milisecondsDuration)), left, top, right, bottom, easingFunction, fillBehavior);
+            return EasingMarginSlideTo(new Duration(TimeSpan.FromMilliseconds(millisecondsDuration)), left, top, right, bottom, easingFunction, fillBehavior);
         }
 
         /// <summary>
@@ -414,7 +398,7 @@ namespace Common.Animations
                 taukf.Duration = duration;
                 // A single Uniform key frame spans the whole duration. A null easing falls back to
                 // a linear key frame.
-                var keyFrameThickness = taukf.KeyFrames.Add(easingFunction != null ? (ThicknessKeyFrame)new EasingThicknessKeyFrame(newMargin, KeyTime.Uniform, easingFunction) : new LinearThicknessKeyFrame(newMargin, KeyTime.Uniform));
+                taukf.KeyFrames.Add(easingFunction != null ? (ThicknessKeyFrame)new EasingThicknessKeyFrame(newMargin, KeyTime.Uniform, easingFunction) : new LinearThicknessKeyFrame(newMargin, KeyTime.Uniform));
                 taukf.FillBehavior = fillBehavior;
                 Storyboard.SetTargetProperty(taukf, new PropertyPath("(FrameworkElement.Margin)"));
 
@@ -430,9 +414,9 @@ namespace Common.Animations
             return this;
         }
 
-        public PinnedToElementTimelineList LinearRenderTranslationSlideTo(int milisecondsDuration, double? x = null, double? y = null, FillBehavior fillBehavior = FillBehavior.HoldEnd)
+        public PinnedToElementTimelineList LinearRenderTranslationSlideTo(int millisecondsDuration, double? x = null, double? y = null, FillBehavior fillBehavior = FillBehavior.HoldEnd)
         {
-            return LinearRenderTranslationSlideTo(new Duration(TimeSpan.FromMilliseconds(milisecondsDuration)), x, y, fillBehavior);
+            return LinearRenderTranslationSlideTo(new Duration(TimeSpan.FromMilliseconds(millisecondsDuration)), x, y, fillBehavior);
         }
 
         /// <summary>
@@ -459,7 +443,7 @@ namespace Common.Animations
                     // kind. Translation, render scale and layout scale therefore register under
                     // different names.
                     translateTransformName = AssociatedFrameworkElement.Name + "RenderTranslate";
-                    (targetNameScope as FrameworkElement).RegisterName(translateTransformName, transform);
+                    targetNameScope.RegisterName(translateTransformName, transform);
                 }
 
                 var pt = new ParallelTimeline();
@@ -512,9 +496,9 @@ namespace Common.Animations
             return this;
         }
 
-        public PinnedToElementTimelineList EasingRenderTranslationSlideTo(int milisecondsDuration, double? x = null, double? y = null, IEasingFunction uniformEasingFunction = null, FillBehavior fillBehavior = FillBehavior.HoldEnd)
+        public PinnedToElementTimelineList EasingRenderTranslationSlideTo(int millisecondsDuration, double? x = null, double? y = null, IEasingFunction uniformEasingFunction = null, FillBehavior fillBehavior = FillBehavior.HoldEnd)
         {
-            return EasingRenderTranslationSlideTo(new Duration(TimeSpan.FromMilliseconds(milisecondsDuration)), x, y, uniformEasingFunction, uniformEasingFunction, fillBehavior);
+            return EasingRenderTranslationSlideTo(new Duration(TimeSpan.FromMilliseconds(millisecondsDuration)), x, y, uniformEasingFunction, uniformEasingFunction, fillBehavior);
         }
 
         public PinnedToElementTimelineList EasingRenderTranslationSlideTo(Duration duration, double? x = null, double? y = null, IEasingFunction uniformEasingFunction = null, FillBehavior fillBehavior = FillBehavior.HoldEnd)
@@ -522,9 +506,9 @@ namespace Common.Animations
             return EasingRenderTranslationSlideTo(duration, x, y, uniformEasingFunction, uniformEasingFunction, fillBehavior);
         }
 
-        public PinnedToElementTimelineList EasingRenderTranslationSlideTo(int milisecondsDuration, double? x, double? y, IEasingFunction xEasingFunction, IEasingFunction yEasingFunction, FillBehavior fillBehavior = FillBehavior.HoldEnd)
+        public PinnedToElementTimelineList EasingRenderTranslationSlideTo(int millisecondsDuration, double? x, double? y, IEasingFunction xEasingFunction, IEasingFunction yEasingFunction, FillBehavior fillBehavior = FillBehavior.HoldEnd)
         {
-            return EasingRenderTranslationSlideTo(new Duration(TimeSpan.FromMilliseconds(milisecondsDuration)), x, y, xEasingFunction, yEasingFunction, fillBehavior);
+            return EasingRenderTranslationSlideTo(new Duration(TimeSpan.FromMilliseconds(millisecondsDuration)), x, y, xEasingFunction, yEasingFunction, fillBehavior);
         }
 
         /// <summary>
@@ -542,7 +526,7 @@ namespace Common.Animations
                 if (translateTransformName == null)
                 {
                     translateTransformName = AssociatedFrameworkElement.Name + "RenderTranslate";
-                    (targetNameScope as FrameworkElement).RegisterName(translateTransformName, transform);
+                    targetNameScope.RegisterName(translateTransformName, transform);
                 }
 
                 var pt = new ParallelTimeline();
@@ -554,7 +538,7 @@ namespace Common.Animations
                     // The key frame is added before Duration is set. The order does not matter,
                     // because Uniform key times are resolved against the duration when the
                     // animation runs.
-                    var keyFrame = dua.KeyFrames.Add(xEasingFunction != null ? (DoubleKeyFrame)new EasingDoubleKeyFrame((double)x, KeyTime.Uniform, xEasingFunction) : new LinearDoubleKeyFrame((double)x, KeyTime.Uniform));
+                    dua.KeyFrames.Add(xEasingFunction != null ? (DoubleKeyFrame)new EasingDoubleKeyFrame((double)x, KeyTime.Uniform, xEasingFunction) : new LinearDoubleKeyFrame((double)x, KeyTime.Uniform));
                     dua.Duration = duration;
                     dua.FillBehavior = fillBehavior;
                     Storyboard.SetTargetProperty(dua, new PropertyPath("(TranslateTransform.X)"));
@@ -573,7 +557,7 @@ namespace Common.Animations
                 {
                     var dua = new DoubleAnimationUsingKeyFrames();
 
-                    var keyFrame = dua.KeyFrames.Add(yEasingFunction != null ? (DoubleKeyFrame)new EasingDoubleKeyFrame((double)y, KeyTime.Uniform, yEasingFunction) : new LinearDoubleKeyFrame((double)y, KeyTime.Uniform));
+                    dua.KeyFrames.Add(yEasingFunction != null ? (DoubleKeyFrame)new EasingDoubleKeyFrame((double)y, KeyTime.Uniform, yEasingFunction) : new LinearDoubleKeyFrame((double)y, KeyTime.Uniform));
                     dua.Duration = duration;
                     dua.FillBehavior = fillBehavior;
                     Storyboard.SetTargetProperty(dua, new PropertyPath("(TranslateTransform.Y)"));
@@ -597,9 +581,9 @@ namespace Common.Animations
             return this;
         }
 
-        public PinnedToElementTimelineList LinearRenderScaleTo(int milisecondsDuration, double? scaleX = null, double? scaleY = null, FillBehavior fillBehavior = FillBehavior.HoldEnd)
+        public PinnedToElementTimelineList LinearRenderScaleTo(int millisecondsDuration, double? scaleX = null, double? scaleY = null, FillBehavior fillBehavior = FillBehavior.HoldEnd)
         {
-            return LinearRenderScaleTo(new Duration(TimeSpan.FromMilliseconds(milisecondsDuration)), scaleX, scaleY, fillBehavior);
+            return LinearRenderScaleTo(new Duration(TimeSpan.FromMilliseconds(millisecondsDuration)), scaleX, scaleY, fillBehavior);
         }
 
         /// <summary>
@@ -614,13 +598,11 @@ namespace Common.Animations
                 //We should find existing transform or create new one and register its name in the name scope where target is located if it wasn't registered yet
                 var transform = ControlsHelper.FindOrAddRenderTransform<ScaleTransform>(AssociatedFrameworkElement);
                 var targetNameScope = ContainingObject ?? AssociatedFrameworkElement;
-                // The local is named for translation but holds the scale transform's name. It is
-                // registered with the RenderScale suffix.
-                var translateTransformName = NameScopeHelper.FindElementName(transform, targetNameScope);
-                if (translateTransformName == null)
+                var scaleTransformName = NameScopeHelper.FindElementName(transform, targetNameScope);
+                if (scaleTransformName == null)
                 {
-                    translateTransformName = AssociatedFrameworkElement.Name + "RenderScale";
-                    (targetNameScope as FrameworkElement).RegisterName(translateTransformName, transform);
+                    scaleTransformName = AssociatedFrameworkElement.Name + "RenderScale";
+                    targetNameScope.RegisterName(scaleTransformName, transform);
                 }
 
                 var pt = new ParallelTimeline();
@@ -630,7 +612,7 @@ namespace Common.Animations
                     var da = new DoubleAnimation((double)scaleX, duration);
                     da.FillBehavior = fillBehavior;
                     Storyboard.SetTargetProperty(da, new PropertyPath("(ScaleTransform.ScaleX)"));
-                    Storyboard.SetTargetName(da, translateTransformName);
+                    Storyboard.SetTargetName(da, scaleTransformName);
 
                     //We should manually change ScaleX and ScaleY's value
                     if (fillBehavior == FillBehavior.Stop)
@@ -646,7 +628,7 @@ namespace Common.Animations
                     var da = new DoubleAnimation((double)scaleY, duration);
                     da.FillBehavior = fillBehavior;
                     Storyboard.SetTargetProperty(da, new PropertyPath("(ScaleTransform.ScaleY)"));
-                    Storyboard.SetTargetName(da, translateTransformName);
+                    Storyboard.SetTargetName(da, scaleTransformName);
 
                     //We should manually change ScaleX and ScaleY's value
                     if (fillBehavior == FillBehavior.Stop)
@@ -666,9 +648,9 @@ namespace Common.Animations
             return this;
         }
 
-        public PinnedToElementTimelineList LinearLayoutScaleTo(int milisecondsDuration, double? scaleX = null, double? scaleY = null, FillBehavior fillBehavior = FillBehavior.HoldEnd)
+        public PinnedToElementTimelineList LinearLayoutScaleTo(int millisecondsDuration, double? scaleX = null, double? scaleY = null, FillBehavior fillBehavior = FillBehavior.HoldEnd)
         {
-            return LinearLayoutScaleTo(new Duration(TimeSpan.FromMilliseconds(milisecondsDuration)), scaleX, scaleY, fillBehavior);
+            return LinearLayoutScaleTo(new Duration(TimeSpan.FromMilliseconds(millisecondsDuration)), scaleX, scaleY, fillBehavior);
         }
 
         /// <summary>
@@ -682,13 +664,13 @@ namespace Common.Animations
                 //We should find existing transform or create new one and register its name in the name scope where target is located if it wasn't registered yet
                 var transform = ControlsHelper.FindOrAddLayoutTransform<ScaleTransform>(AssociatedFrameworkElement);
                 var targetNameScope = ContainingObject ?? AssociatedFrameworkElement;
-                var translateTransformName = NameScopeHelper.FindElementName(transform, targetNameScope);
-                if (translateTransformName == null)
+                var scaleTransformName = NameScopeHelper.FindElementName(transform, targetNameScope);
+                if (scaleTransformName == null)
                 {
                     // The LayoutScale suffix keeps this registration apart from a render scale on
                     // the same element.
-                    translateTransformName = AssociatedFrameworkElement.Name + "LayoutScale";
-                    (targetNameScope as FrameworkElement).RegisterName(translateTransformName, transform);
+                    scaleTransformName = AssociatedFrameworkElement.Name + "LayoutScale";
+                    targetNameScope.RegisterName(scaleTransformName, transform);
                 }
 
                 var pt = new ParallelTimeline();
@@ -698,7 +680,7 @@ namespace Common.Animations
                     var da = new DoubleAnimation((double)scaleX, duration);
                     da.FillBehavior = fillBehavior;
                     Storyboard.SetTargetProperty(da, new PropertyPath("(ScaleTransform.ScaleX)"));
-                    Storyboard.SetTargetName(da, translateTransformName);
+                    Storyboard.SetTargetName(da, scaleTransformName);
 
                     //We should manually change ScaleX and ScaleY's value
                     if (fillBehavior == FillBehavior.Stop)
@@ -714,7 +696,7 @@ namespace Common.Animations
                     var da = new DoubleAnimation((double)scaleY, duration);
                     da.FillBehavior = fillBehavior;
                     Storyboard.SetTargetProperty(da, new PropertyPath("(ScaleTransform.ScaleY)"));
-                    Storyboard.SetTargetName(da, translateTransformName);
+                    Storyboard.SetTargetName(da, scaleTransformName);
 
                     //We should manually change ScaleX and ScaleY's value
                     if (fillBehavior == FillBehavior.Stop)
@@ -734,9 +716,9 @@ namespace Common.Animations
             return this;
         }
 
-        public PinnedToElementTimelineList EasingRenderScaleTo(int milisecondsDuration, double? scaleX = null, double? scaleY = null, IEasingFunction uniformEasingFunction = null, FillBehavior fillBehavior = FillBehavior.HoldEnd)
+        public PinnedToElementTimelineList EasingRenderScaleTo(int millisecondsDuration, double? scaleX = null, double? scaleY = null, IEasingFunction uniformEasingFunction = null, FillBehavior fillBehavior = FillBehavior.HoldEnd)
         {
-            return EasingRenderScaleTo(new Duration(TimeSpan.FromMilliseconds(milisecondsDuration)), scaleX, scaleY, uniformEasingFunction, uniformEasingFunction, fillBehavior);
+            return EasingRenderScaleTo(new Duration(TimeSpan.FromMilliseconds(millisecondsDuration)), scaleX, scaleY, uniformEasingFunction, uniformEasingFunction, fillBehavior);
         }
 
         public PinnedToElementTimelineList EasingRenderScaleTo(Duration duration, double? scaleX = null, double? scaleY = null, IEasingFunction uniformEasingFunction = null, FillBehavior fillBehavior = FillBehavior.HoldEnd)
@@ -744,9 +726,9 @@ namespace Common.Animations
             return EasingRenderScaleTo(duration, scaleX, scaleY, uniformEasingFunction, uniformEasingFunction, fillBehavior);
         }
 
-        public PinnedToElementTimelineList EasingRenderScaleTo(int milisecondsDuration, double? scaleX = null, double? scaleY = null, IEasingFunction scaleXEasingFunction = null, IEasingFunction scaleYEasingFunction = null, FillBehavior fillBehavior = FillBehavior.HoldEnd)
+        public PinnedToElementTimelineList EasingRenderScaleTo(int millisecondsDuration, double? scaleX = null, double? scaleY = null, IEasingFunction scaleXEasingFunction = null, IEasingFunction scaleYEasingFunction = null, FillBehavior fillBehavior = FillBehavior.HoldEnd)
         {
-            return EasingRenderScaleTo(new Duration(TimeSpan.FromMilliseconds(milisecondsDuration)), scaleX, scaleY, scaleXEasingFunction, scaleYEasingFunction, fillBehavior);
+            return EasingRenderScaleTo(new Duration(TimeSpan.FromMilliseconds(millisecondsDuration)), scaleX, scaleY, scaleXEasingFunction, scaleYEasingFunction, fillBehavior);
         }
 
         /// <summary>
@@ -760,11 +742,11 @@ namespace Common.Animations
                 //We should find existing transform or create new one and register its name in the name scope where target is located if it wasn't registered yet
                 var transform = ControlsHelper.FindOrAddRenderTransform<ScaleTransform>(AssociatedFrameworkElement);
                 var targetNameScope = ContainingObject ?? AssociatedFrameworkElement;
-                var translateTransformName = NameScopeHelper.FindElementName(transform, targetNameScope);
-                if (translateTransformName == null)
+                var scaleTransformName = NameScopeHelper.FindElementName(transform, targetNameScope);
+                if (scaleTransformName == null)
                 {
-                    translateTransformName = AssociatedFrameworkElement.Name + "RenderScale";
-                    (targetNameScope as FrameworkElement).RegisterName(translateTransformName, transform);
+                    scaleTransformName = AssociatedFrameworkElement.Name + "RenderScale";
+                    targetNameScope.RegisterName(scaleTransformName, transform);
                 }
 
                 var pt = new ParallelTimeline();
@@ -773,11 +755,11 @@ namespace Common.Animations
                 {
                     var dua = new DoubleAnimationUsingKeyFrames();
 
-                    var keyFrame = dua.KeyFrames.Add(scaleXEasingFunction != null ? (DoubleKeyFrame)new EasingDoubleKeyFrame((double)scaleX, KeyTime.Uniform, scaleXEasingFunction) : new LinearDoubleKeyFrame((double)scaleX, KeyTime.Uniform));
+                    dua.KeyFrames.Add(scaleXEasingFunction != null ? (DoubleKeyFrame)new EasingDoubleKeyFrame((double)scaleX, KeyTime.Uniform, scaleXEasingFunction) : new LinearDoubleKeyFrame((double)scaleX, KeyTime.Uniform));
                     dua.Duration = duration;
                     dua.FillBehavior = fillBehavior;
                     Storyboard.SetTargetProperty(dua, new PropertyPath("(ScaleTransform.ScaleX)"));
-                    Storyboard.SetTargetName(dua, translateTransformName);
+                    Storyboard.SetTargetName(dua, scaleTransformName);
 
                     //We should manually change ScaleX and ScaleY's value
                     if (fillBehavior == FillBehavior.Stop)
@@ -792,11 +774,11 @@ namespace Common.Animations
                 {
                     var dua = new DoubleAnimationUsingKeyFrames();
 
-                    var keyFrame = dua.KeyFrames.Add(scaleYEasingFunction != null ? (DoubleKeyFrame)new EasingDoubleKeyFrame((double)scaleY, KeyTime.Uniform, scaleYEasingFunction) : new LinearDoubleKeyFrame((double)scaleY, KeyTime.Uniform));
+                    dua.KeyFrames.Add(scaleYEasingFunction != null ? (DoubleKeyFrame)new EasingDoubleKeyFrame((double)scaleY, KeyTime.Uniform, scaleYEasingFunction) : new LinearDoubleKeyFrame((double)scaleY, KeyTime.Uniform));
                     dua.Duration = duration;
                     dua.FillBehavior = fillBehavior;
                     Storyboard.SetTargetProperty(dua, new PropertyPath("(ScaleTransform.ScaleY)"));
-                    Storyboard.SetTargetName(dua, translateTransformName);
+                    Storyboard.SetTargetName(dua, scaleTransformName);
 
                     //We should manually change ScaleX and ScaleY's value
                     if (fillBehavior == FillBehavior.Stop)
@@ -816,9 +798,9 @@ namespace Common.Animations
             return this;
         }
 
-        public PinnedToElementTimelineList EasingLayoutScaleTo(int milisecondsDuration, double? scaleX = null, double? scaleY = null, IEasingFunction uniformEasingFunction = null, FillBehavior fillBehavior = FillBehavior.HoldEnd)
+        public PinnedToElementTimelineList EasingLayoutScaleTo(int millisecondsDuration, double? scaleX = null, double? scaleY = null, IEasingFunction uniformEasingFunction = null, FillBehavior fillBehavior = FillBehavior.HoldEnd)
         {
-            return EasingLayoutScaleTo(new Duration(TimeSpan.FromMilliseconds(milisecondsDuration)), scaleX, scaleY, uniformEasingFunction, uniformEasingFunction, fillBehavior);
+            return EasingLayoutScaleTo(new Duration(TimeSpan.FromMilliseconds(millisecondsDuration)), scaleX, scaleY, uniformEasingFunction, uniformEasingFunction, fillBehavior);
         }
 
         public PinnedToElementTimelineList EasingLayoutScaleTo(Duration duration, double? scaleX = null, double? scaleY = null, IEasingFunction uniformEasingFunction = null, FillBehavior fillBehavior = FillBehavior.HoldEnd)
@@ -826,9 +808,9 @@ namespace Common.Animations
             return EasingLayoutScaleTo(duration, scaleX, scaleY, uniformEasingFunction, uniformEasingFunction, fillBehavior);
         }
 
-        public PinnedToElementTimelineList EasingLayoutScaleTo(int milisecondsDuration, double? scaleX = null, double? scaleY = null, IEasingFunction scaleXEasingFunction = null, IEasingFunction scaleYEasingFunction = null, FillBehavior fillBehavior = FillBehavior.HoldEnd)
+        public PinnedToElementTimelineList EasingLayoutScaleTo(int millisecondsDuration, double? scaleX = null, double? scaleY = null, IEasingFunction scaleXEasingFunction = null, IEasingFunction scaleYEasingFunction = null, FillBehavior fillBehavior = FillBehavior.HoldEnd)
         {
-            return EasingLayoutScaleTo(new Duration(TimeSpan.FromMilliseconds(milisecondsDuration)), scaleX, scaleY, scaleXEasingFunction, scaleYEasingFunction, fillBehavior);
+            return EasingLayoutScaleTo(new Duration(TimeSpan.FromMilliseconds(millisecondsDuration)), scaleX, scaleY, scaleXEasingFunction, scaleYEasingFunction, fillBehavior);
         }
 
         /// <summary>
@@ -841,11 +823,11 @@ namespace Common.Animations
                 //We should find existing transform or create new one and register its name in the name scope where target is located if it wasn't registered yet
                 var transform = ControlsHelper.FindOrAddLayoutTransform<ScaleTransform>(AssociatedFrameworkElement);
                 var targetNameScope = ContainingObject ?? AssociatedFrameworkElement;
-                var translateTransformName = NameScopeHelper.FindElementName(transform, targetNameScope);
-                if (translateTransformName == null)
+                var scaleTransformName = NameScopeHelper.FindElementName(transform, targetNameScope);
+                if (scaleTransformName == null)
                 {
-                    translateTransformName = AssociatedFrameworkElement.Name + "LayoutScale";
-                    (targetNameScope as FrameworkElement).RegisterName(translateTransformName, transform);
+                    scaleTransformName = AssociatedFrameworkElement.Name + "LayoutScale";
+                    targetNameScope.RegisterName(scaleTransformName, transform);
                 }
 
                 var pt = new ParallelTimeline();
@@ -854,11 +836,11 @@ namespace Common.Animations
                 {
                     var dua = new DoubleAnimationUsingKeyFrames();
 
-                    var keyFrame = dua.KeyFrames.Add(scaleXEasingFunction != null ? (DoubleKeyFrame)new EasingDoubleKeyFrame((double)scaleX, KeyTime.Uniform, scaleXEasingFunction) : new LinearDoubleKeyFrame((double)scaleX, KeyTime.Uniform));
+                    dua.KeyFrames.Add(scaleXEasingFunction != null ? (DoubleKeyFrame)new EasingDoubleKeyFrame((double)scaleX, KeyTime.Uniform, scaleXEasingFunction) : new LinearDoubleKeyFrame((double)scaleX, KeyTime.Uniform));
                     dua.Duration = duration;
                     dua.FillBehavior = fillBehavior;
                     Storyboard.SetTargetProperty(dua, new PropertyPath("(ScaleTransform.ScaleX)"));
-                    Storyboard.SetTargetName(dua, translateTransformName);
+                    Storyboard.SetTargetName(dua, scaleTransformName);
 
                     //We should manually change ScaleX and ScaleY's value
                     if (fillBehavior == FillBehavior.Stop)
@@ -873,11 +855,11 @@ namespace Common.Animations
                 {
                     var dua = new DoubleAnimationUsingKeyFrames();
 
-                    var keyFrame = dua.KeyFrames.Add(scaleYEasingFunction != null ? (DoubleKeyFrame)new EasingDoubleKeyFrame((double)scaleY, KeyTime.Uniform, scaleYEasingFunction) : new LinearDoubleKeyFrame((double)scaleY, KeyTime.Uniform));
+                    dua.KeyFrames.Add(scaleYEasingFunction != null ? (DoubleKeyFrame)new EasingDoubleKeyFrame((double)scaleY, KeyTime.Uniform, scaleYEasingFunction) : new LinearDoubleKeyFrame((double)scaleY, KeyTime.Uniform));
                     dua.Duration = duration;
                     dua.FillBehavior = fillBehavior;
                     Storyboard.SetTargetProperty(dua, new PropertyPath("(ScaleTransform.ScaleY)"));
-                    Storyboard.SetTargetName(dua, translateTransformName);
+                    Storyboard.SetTargetName(dua, scaleTransformName);
 
                     //We should manually change ScaleX and ScaleY's value
                     if (fillBehavior == FillBehavior.Stop)
@@ -897,7 +879,7 @@ namespace Common.Animations
             return this;
         }
 
-        #endregion Link 2 Public Methods
+        #endregion Public Methods
 
         #region Collection Interface Implementation
 

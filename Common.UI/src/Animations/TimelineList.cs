@@ -48,9 +48,9 @@ namespace Common.Animations
             return this;
         }
 
-        public TimelineList Wait(int milisecondsDuration, FillBehavior fillBehavior = FillBehavior.HoldEnd)
+        public TimelineList Wait(int millisecondsDuration, FillBehavior fillBehavior = FillBehavior.HoldEnd)
         {
-            return Wait(new Duration(TimeSpan.FromMilliseconds(milisecondsDuration)), fillBehavior);
+            return Wait(new Duration(TimeSpan.FromMilliseconds(millisecondsDuration)), fillBehavior);
         }
 
         /// <summary>

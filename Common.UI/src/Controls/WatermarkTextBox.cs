@@ -6,7 +6,7 @@ namespace Common.UI.Controls
 {
     /// <summary>
     /// TextBox whose Text holds only what the user typed (the real text); every change of it is
-    /// reported through RealTextChached.
+    /// reported through RealTextChanged.
     /// </summary>
     public class WatermarkTextBox : TextBox
     {
@@ -25,14 +25,14 @@ namespace Common.UI.Controls
         /// <summary>
         /// Raised after every change of the typed text, with the new text.
         /// </summary>
-        public event EventHandler<StringEventArgs> RealTextChached;
+        public event EventHandler<StringEventArgs> RealTextChanged;
         #endregion
 
         #region TextBox
         protected override void OnTextChanged(TextChangedEventArgs e)
         {
             base.OnTextChanged(e);
-            RealTextChached?.Invoke(this, new StringEventArgs(Text));
+            RealTextChanged?.Invoke(this, new StringEventArgs(Text));
         }
         #endregion
     }

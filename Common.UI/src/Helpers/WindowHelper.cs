@@ -38,7 +38,7 @@ namespace Common.Helpers
             // Temporary Topmost lifts the window above others for Activate; the saved value is put
             // back right after.
             window.Topmost = true;
-            bool act = window.Activate();
+            window.Activate();
             window.Topmost = isTopmost;
         }
 

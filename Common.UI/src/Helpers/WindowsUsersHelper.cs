@@ -9,7 +9,7 @@ namespace Common.Helpers
         /// <summary>
         /// Reads the user SID of the current token; the identity is disposed before returning.
         /// </summary>
-        public static string GetCurrenUserSid()
+        public static string GetCurrentUserSid()
         {
             using (WindowsIdentity identity = WindowsIdentity.GetCurrent())
             {

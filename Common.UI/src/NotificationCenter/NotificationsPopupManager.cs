@@ -68,7 +68,7 @@ namespace Common.NotificationCenter {
         public void Notify(FrameworkElement notificationControl, Duration showDuration) {
             // Invoke blocks until the container has handled the call on the window's thread, so
             // Notify can be called from any thread.
-            var e = notificationWindow.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => {
+            notificationWindow.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => {
                 notificationContainer.Notify(notificationControl, showDuration);
             }));
         }
@@ -78,7 +78,7 @@ namespace Common.NotificationCenter {
         /// NotificationClosing.
         /// </summary>
         public void Close(FrameworkElement notificationControl, bool canBeCanceled) {
-            var e = notificationWindow.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => {
+            notificationWindow.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => {
                 notificationContainer.Close(notificationControl, canBeCanceled);
             }));
         }

@@ -81,7 +81,7 @@ namespace Common.Helpers.UninstallList
                 // The current user's hive is already reached through HKEY_CURRENT_USER; excluding
                 // its SID keeps the same key from being listed twice when both scopes are
                 // requested.
-                string currUserSid = WindowsUsersHelper.GetCurrenUserSid();
+                string currUserSid = WindowsUsersHelper.GetCurrentUserSid();
                 if (currUserSid != null)
                 {
                     // Both sides are lowercased before comparing, so a SID key name that differs

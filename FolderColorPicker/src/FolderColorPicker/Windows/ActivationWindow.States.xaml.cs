@@ -108,7 +108,7 @@ namespace FolderColorPicker.Windows
             _mainVM.ActivateCommand.Execute(KeyTextBox.Text);
         }
 
-        void activationKey_RealTextChached(object sender, StringEventArgs e)
+        void activationKey_RealTextChanged(object sender, StringEventArgs e)
         {
             // The first edit after a failed key returns to EnteringNumber, which restores the
             // normal colours. In any other state, edits change nothing.
