@@ -12,7 +12,7 @@ namespace Licensing
     /// <summary>
     /// Category containing some metadata of the application, not having influence on the activation results.
     /// </summary>
-    public class CustomerInfo : CustomerInfo2
+    public class CustomerInfo : CustomerInfoBase
     {
         public string CustomerToken { get; set; }
 

@@ -95,11 +95,10 @@ namespace Licensing
 		/// </summary>
 		public override string ToString()
 		{
-			bool flag = !string.IsNullOrEmpty(this.ApiErrorDetails);
 			string result;
 			// ApiMessageText is printed even when null, which yields an empty slot between the
 			// fixed texts.
-			if (flag)
+			if (!string.IsNullOrEmpty(this.ApiErrorDetails))
 			{
 				result = string.Concat(new string[]
 				{
@@ -112,16 +111,14 @@ namespace Licensing
 			}
 			else
 			{
-				bool hasValue = this.ShiningErrorCode.HasValue;
-				if (hasValue)
+				if (this.ShiningErrorCode.HasValue)
 				{
 					// A code of 500 with message "Busy" gives "Server error (code 500). Busy.".
 					result = string.Format("Server error (code {0}). {1}.", this.ShiningErrorCode, this.ShiningMessageText);
 				}
 				else
 				{
-					bool flag2 = !string.IsNullOrEmpty(base.Message);
-					if (flag2)
+					if (!string.IsNullOrEmpty(base.Message))
 					{
 						result = base.Message;
 					}

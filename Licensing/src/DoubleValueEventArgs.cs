@@ -9,19 +9,19 @@ namespace Licensing
     public class DoubleValueEventArgs : EventArgs
     {
         #region Member Variables
-        private readonly double percentCompleted;
+        private readonly double value;
         #endregion
 
         #region Public Properties
 
-        public double Value { get { return percentCompleted; } }
+        public double Value { get { return value; } }
 
         #endregion
 
         #region Constructors
-        public DoubleValueEventArgs( double pPercentCompleted )
+        public DoubleValueEventArgs( double pValue )
         {
-            percentCompleted = pPercentCompleted;
+            value = pValue;
         }
         #endregion
 

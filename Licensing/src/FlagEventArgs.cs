@@ -9,19 +9,19 @@ namespace Licensing
     public class FlagEventArgs : EventArgs
     {
         #region Member Variables
-        private readonly bool bUndoChangesCompleted;
+        private readonly bool flag;
         #endregion
 
         #region Public Properties
 
-        public bool Flag { get { return bUndoChangesCompleted; } }
+        public bool Flag { get { return flag; } }
 
         #endregion
 
         #region Constructors
-        public FlagEventArgs( bool pUndoChangesCompleted )
+        public FlagEventArgs( bool pFlag )
         {
-            bUndoChangesCompleted = pUndoChangesCompleted;
+            flag = pFlag;
         }
         #endregion
 

@@ -43,7 +43,7 @@ namespace Licensing {
                             }
 
                             responseStream.CopyTo(buffer);
-                            long position = buffer.Seek(0, SeekOrigin.Begin);
+                            buffer.Seek(0, SeekOrigin.Begin);
 
                             // GetBuffer can return more bytes than were written, so decoding stops
                             // at buffer.Length. The buffer is disposed once OnCompleted returns.

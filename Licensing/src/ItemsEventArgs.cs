@@ -11,19 +11,19 @@ namespace Licensing
         /// The list is stored by reference, not copied, so handlers that change it change the
         /// sender's list too.
         /// </summary>
-        private readonly List<SignedFile> copyFileDetails = null;
+        private readonly List<SignedFile> items = null;
         #endregion
 
         #region Public Properties
 
-        public List<SignedFile> Items { get { return copyFileDetails; } }
+        public List<SignedFile> Items { get { return items; } }
 
         #endregion
 
         #region Constructors
-        public ItemsEventArgs(List<SignedFile> pCopyFileDetails)
+        public ItemsEventArgs(List<SignedFile> pItems)
         {
-            copyFileDetails = pCopyFileDetails;
+            items = pItems;
         }
 #endregion
 

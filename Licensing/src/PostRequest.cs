@@ -71,7 +71,7 @@ namespace Licensing {
                             }
 
                             responseStream.CopyTo(buffer);
-                            long position = buffer.Seek(0, SeekOrigin.Begin);
+                            buffer.Seek(0, SeekOrigin.Begin);
 
                             // Only the first buffer.Length bytes hold response data and are
                             // decoded as UTF-8. The buffer is disposed when OnCompleted returns.

@@ -8,16 +8,16 @@ namespace Licensing
     public class TextEventArgs : EventArgs
     {
         #region Member Variables
-        private readonly string fileName;
+        private readonly string text;
         #endregion
 
         #region Public Properties
-        public string Text { get { return fileName; } }
+        public string Text { get { return text; } }
         #endregion
         #region Constructors
-        public TextEventArgs( string pFileName )
+        public TextEventArgs( string pText )
         {
-            fileName = pFileName;
+            text = pText;
         }
         #endregion
 

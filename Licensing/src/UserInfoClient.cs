@@ -36,7 +36,7 @@ namespace Licensing
 		/// </summary>
 		public void RequestUserInfo()
 		{
-			// The lock is held while the request runs. DepRequest takes the same lock again, which
+			// The lock is held while the request runs. PrepareRequest takes the same lock again, which
 			// works because Monitor locks are reentrant on the same thread.
 			lock (this)
 			{
@@ -61,7 +61,7 @@ namespace Licensing
 				return;
 			}
 
-			PostRequest request = DepRequest(data);
+			PostRequest request = PrepareRequest(data);
 			if (request != null)
 			{
 				// Handlers are attached to a new request object on each call, so they never pile
@@ -85,7 +85,7 @@ namespace Licensing
 			}
 		}
 
-		private PostRequest DepRequest(ActivationRequest data)
+		private PostRequest PrepareRequest(ActivationRequest data)
 		{
 			if (data == null)
 			{

@@ -13,18 +13,18 @@ namespace Licensing
 
     public class SignedFile
     {
-        AppcastItem _task;
+        AppcastItem _enclosure;
         string _FilePath;
 
-        public AppcastItem Ecnlosure
+        public AppcastItem Enclosure
         {
             get
             {
-                return _task;
+                return _enclosure;
             }
             set
             {
-                _task = value;
+                _enclosure = value;
             }
         }
         public string FilePath
@@ -47,12 +47,11 @@ namespace Licensing
             try
             {
                 byte[] signArray = Convert.FromBase64String(sig);
-                DSAParameters xmlKey = new DerKeyReader(
+                DSAParameters publicKey = new DerKeyReader(
                                Convert.FromBase64String(ds.Label.Replace("\n", "").Replace("\r", "").Replace(" ", ""))).GetParameters();
-                SignatureReader importSigm = new SignatureReader(signArray);
-                int hexPairCount = importSigm.GetHexBytesCount();
-                List<byte> rsArray = new List<byte>(DerKeyReader.StringToByteArrayFastest(importSigm.ReadNextHexBytes()));
-                rsArray.AddRange(DerKeyReader.StringToByteArrayFastest(importSigm.ReadNextHexBytes()));
+                SignatureReader signatureReader = new SignatureReader(signArray);
+                List<byte> rsArray = new List<byte>(DerKeyReader.StringToByteArrayFastest(signatureReader.ReadNextHexBytes()));
+                rsArray.AddRange(DerKeyReader.StringToByteArrayFastest(signatureReader.ReadNextHexBytes()));
                 byte[] sigBytes = rsArray.ToArray();
                 DSACryptoServiceProvider DSA = new DSACryptoServiceProvider(new CspParameters()
                 {
@@ -61,7 +60,7 @@ namespace Licensing
                     KeyContainerName = "DSA Test (OK to Delete)"
                 });
                 DSA.PersistKeyInCsp = false;
-                DSA.ImportParameters(xmlKey);
+                DSA.ImportParameters(publicKey);
                 byte[] bContents = null;
                 using (BinaryReader br = new System.IO.BinaryReader(new System.IO.FileStream(inFileName, System.IO.FileMode.Open, System.IO.FileAccess.Read)))
                 {

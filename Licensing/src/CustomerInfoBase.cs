@@ -9,10 +9,10 @@ namespace Licensing {
 /// Abstract with a protected constructor, so only derived types can be created; both values start
 /// as null.
 /// </summary>
-public  abstract class CustomerInfo2
+public  abstract class CustomerInfoBase
 {
 	#region Constructor ............................................
-	protected CustomerInfo2() { }
+	protected CustomerInfoBase() { }
 	#endregion // Constructor
 
 	#region Fields ................................................
