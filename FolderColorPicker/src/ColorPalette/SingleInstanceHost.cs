@@ -45,7 +45,7 @@ namespace ColorPalette
             // The handler leaves e.Handled unset, so unhandled dispatcher exceptions still end the
             // application.
             app.DispatcherUnhandledException += app_DispatcherUnhandledException;
-            var result = app.Run();
+            app.Run();
         }
 
         void app_DispatcherUnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e)
@@ -73,13 +73,12 @@ namespace ColorPalette
         /// </summary>
         public override ChannelConfig CreateChannelConfig(int processId)
         {
-            var communicator = new AppIdentity 
+            return new AppIdentity 
             {
                 UserName = ChannelConfig.RemotingServiceName,
                 ServiceAddr = "SingleInstanceService",
                 Suffix = processId.ToString()
             };
-            return communicator;
         }
     }
 }

@@ -28,7 +28,7 @@ namespace ColorPalette
 
         public override void RunInstaller(string path)
         {
-            var process = Process.Start(path, "/silent /norestart");
+            Process.Start(path, "/silent /norestart");
         }
 
         public override UpdateInstaller Installer

@@ -11,7 +11,7 @@ using FolderColorPicker.Windows;
 // ReSharper disable once CheckNamespace
 namespace ColorPalette
 {
-    public sealed class UpdateViewModel : ActivationState
+    public sealed class UpdateViewModel : UpdateViewModelBase
     {
 
         #region Singleton

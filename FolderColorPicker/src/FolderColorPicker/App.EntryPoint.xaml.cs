@@ -38,10 +38,6 @@ namespace FolderColorPicker {
 
         #endregion
 
-        #region Token variables
-
-        #endregion Token variables
-
         #region Interface variables
 
         private MainWindow _currentWindow;

@@ -296,7 +296,7 @@ namespace FolderColorPicker
             _appDataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), AppDataFolderName);
             if (!Directory.Exists(_appDataFolder))
             {
-                var di = Directory.CreateDirectory(_appDataFolder);
+                Directory.CreateDirectory(_appDataFolder);
             }
         }
 
@@ -344,12 +344,12 @@ namespace FolderColorPicker
             IMeasurement measurement1 = new EventMeasurement(System.Uri.EscapeDataString(((App)App.Current).AppInfo.ProductName),
                "Exception", System.Uri.EscapeDataString(args.Exception.Message), System.Uri.EscapeDataString(args.Exception.ToString()),
                ((App)App.Current).AppInfo.ProductVersion, 0);
-            var tracked = (App.Current as App).TrackMeasurement(measurement1);
+            (App.Current as App).TrackMeasurement(measurement1);
 
             IMeasurement measurement2 = new EventMeasurement(System.Uri.EscapeDataString(((App)App.Current).AppInfo.ProductName),
                "Exception", System.Uri.EscapeDataString(args.Exception.Message), System.Uri.EscapeDataString(args.Exception.Source),
                ((App)App.Current).AppInfo.ProductVersion, 0);
-            var tracked2 = (App.Current as App).TrackMeasurement(measurement2);
+            (App.Current as App).TrackMeasurement(measurement2);
             #endregion
         }
     }

@@ -35,12 +35,12 @@ namespace FolderColorPicker
         private FolderInfo? _folderInfo;
         private string _iconFileName = string.Empty;
         private Bitmap _originalFolderIconBitmap;
-        private bool _staRemoveFolderIconOnDefaultColor = true;
+        private bool _removeFolderIconOnDefaultColor = true;
         private bool _shellClosed = true;
         private FileVersionInfo _fileVersion;
         private bool _changeApplied;
         private bool _closeOnShellNotified;
-        private ActivationState _activationState;
+        private UpdateViewModelBase _updateViewModel;
 
         #endregion Token variables
 
@@ -60,7 +60,7 @@ namespace FolderColorPicker
         public ActivationViewModel ActivationVm { get; private set; }
 
         #region Property that holds the default window icon
-        public new ImageSource ApplicationIcon {
+        public ImageSource ApplicationIcon {
             get { return _ApplicationIcon; }
             set {
                 _ApplicationIcon = value;
@@ -70,7 +70,7 @@ namespace FolderColorPicker
         #endregion
 
         #region Property that holds the window title
-        public new String WindowTitle {
+        public String WindowTitle {
             get { return _WindowTitle; }
             set {
                 _WindowTitle = value;
@@ -116,7 +116,7 @@ namespace FolderColorPicker
             foreach (var fold in App.SelectedFolders) {
                 _folderToColorize = fold;
                 IconSearch();
-                GetIconBitmapAndStartColorizing();
+                ReadIconFileName();
                 // Only the first folder counts as a colour change; later folders pass true so the
                 // share prompt opens at most once per run.
                 ColorizeFolder(false, index > 0);
@@ -151,10 +151,10 @@ namespace FolderColorPicker
             hWnd = FindWindowEx(hWnd, IntPtr.Zero, "SysListView32", null);
 
             // Send F5 key down and key up to refresh the icons
-            var resultOne = PostMessage(hWnd, 0x100, new IntPtr(0x74), IntPtr.Zero);
+            PostMessage(hWnd, 0x100, new IntPtr(0x74), IntPtr.Zero);
             // 0x100 and 0x101 are key down and key up, 0x74 is the F5 key, and the lParam with
             // only the top bit set marks the key as being released.
-            var resultTwo = PostMessage(hWnd, 0x101, new IntPtr(0x74), new IntPtr(int.MinValue));
+            PostMessage(hWnd, 0x101, new IntPtr(0x74), new IntPtr(int.MinValue));
         }
 
         private void MainWindow_Loaded(object sender, RoutedEventArgs e) {
@@ -168,7 +168,7 @@ namespace FolderColorPicker
             this.ActivationVm = new ActivationViewModel();
 
             if (this.ActivationVm.CheckLicense(true)) {
-                _activationState = new UpdateViewModel();
+                _updateViewModel = new UpdateViewModel();
             }
 
             // The handler is attached after the first visibility check so that later adds and
@@ -180,7 +180,7 @@ namespace FolderColorPicker
             FolderColorsPanel.AssociatedColorsCollection = ColorDataCollection.Instance;
         }
 
-        private void GetIconBitmapAndStartColorizing() {
+        private void ReadIconFileName() {
             // Folders without a desktop.ini keep the previous _iconFileName, which is then used
             // for the next removal.
             if (!File.Exists(_folderToColorize + @"\desktop.ini")) return;
@@ -208,7 +208,7 @@ namespace FolderColorPicker
                 var defaultFolderInfo = FolderService.GetDefaultFolderInfo();
                 // Removing the icon file on the default colour is allowed only when the folder's
                 // current icon differs from the system default.
-                _staRemoveFolderIconOnDefaultColor = _folderInfo != defaultFolderInfo;
+                _removeFolderIconOnDefaultColor = _folderInfo != defaultFolderInfo;
                 try {
                     _iconBitmaps = FolderService.ExtractIcon(_folderInfo.Value.IconFile, _folderInfo.Value.IconIndex);
                 } catch {
@@ -220,7 +220,7 @@ namespace FolderColorPicker
                     // Will contain the best cuality icon in a Windows native bitmap.
                     var bestIcon = TheBestIcon(_iconBitmaps);
                     _originalFolderIconBitmap = bestIcon.Icon.ToBitmap();
-                    BitmapFromSource(_originalFolderIconBitmap);
+                    ToBitmapSource(_originalFolderIconBitmap);
                     // The panel uses a 64-pixel copy and the preview a 96-pixel copy, both scaled
                     // from the same source bitmap.
                     FolderColorsPanel.OriginalFolderIconBitmap = ResizeBitmap(_originalFolderIconBitmap, 64, 64);
@@ -240,7 +240,7 @@ namespace FolderColorPicker
                 graph.DrawImage(image, 0, 0, width, height);
             } finally {
                 if (graph != null)
-                    ((IDisposable)graph).Dispose();
+                    graph.Dispose();
             }
             return bm;
         }
@@ -257,15 +257,15 @@ namespace FolderColorPicker
                 returnValue = ModifyHue(_iconBitmaps, App.Color);
                 FolderService.ApplyIcon(_folderToColorize, returnValue, _folderInfo.Value);
             } else {
-                if (_staRemoveFolderIconOnDefaultColor) {
+                if (_removeFolderIconOnDefaultColor) {
                     // remove the icon from the system
-                    var result = FolderService.ApplyIcon(_folderToColorize, _folderInfo.Value);
+                    FolderService.RemoveIcon(_folderToColorize, _folderInfo.Value);
                     // remove the icon from the folder
                     IconOps.DefaultIconRestorer.RemoveAttribute(_folderToColorize);
                     // delete the icon file from the folder
-                    RemoveIconReferenceFromIni(_folderToColorize);
+                    DeleteIconFile(_folderToColorize);
                 } else {
-                    FolderService.RemoveShellProcessArchive(_folderToColorize, true);
+                    FolderService.RemoveIconEntries(_folderToColorize, true);
                 }
             }
 
@@ -304,12 +304,12 @@ namespace FolderColorPicker
             _timer.Start();
         }
 
-        private void RemoveIconReferenceFromIni(String FolderToColorize) {
+        private void DeleteIconFile(String folder) {
             try {
-                var folderPath = Path.GetFullPath(FolderToColorize).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                var folderPath = Path.GetFullPath(folder).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 // The icon path is resolved against the folder and must stay inside it, so names
                 // like "..\x.ico" are never deleted.
-                var iconPath = Path.GetFullPath(FolderToColorize + Path.DirectorySeparatorChar + _iconFileName);
+                var iconPath = Path.GetFullPath(folder + Path.DirectorySeparatorChar + _iconFileName);
                 if (!iconPath.StartsWith(folderPath, StringComparison.OrdinalIgnoreCase)) return;
                 File.Delete(iconPath);
             } catch {}
@@ -320,7 +320,7 @@ namespace FolderColorPicker
             return BitmapConverter.ModifyHue(icon, selectedColor);
         }
 
-        private BitmapSource BitmapFromSource(Bitmap bitmap) {
+        private BitmapSource ToBitmapSource(Bitmap bitmap) {
             var width = bitmap.Width;
             var height = bitmap.Height;
             var data = bitmap.LockBits(
@@ -345,7 +345,7 @@ namespace FolderColorPicker
             if (_shellClosed) {
                 const int SHCNE_ASSOCCHANGED = 0x08000000;
                 const int SHCNF_FLUSH = 0x1000;
-                var result = SHChangeNotify(SHCNE_ASSOCCHANGED, SHCNF_FLUSH, IntPtr.Zero, IntPtr.Zero);
+                SHChangeNotify(SHCNE_ASSOCCHANGED, SHCNF_FLUSH, IntPtr.Zero, IntPtr.Zero);
             }
 
             if (_timer != null) {
@@ -414,7 +414,7 @@ namespace FolderColorPicker
             // measurement.
             var trackingEvent = new EventMeasurement(Uri.EscapeDataString(_fileVersion.ProductName), "UI", Uri.EscapeDataString("Interaction with app"), Uri.EscapeDataString(String.Format("Add color: #{0}", newColor.Name)), _fileVersion.ProductVersion);
 
-            var result = ((App) Application.Current).TrackMeasurement(trackingEvent);
+            ((App) Application.Current).TrackMeasurement(trackingEvent);
         }
         #endregion Add color methods
 
@@ -425,7 +425,7 @@ namespace FolderColorPicker
             foreach (var fold in App.SelectedFolders) {
                 _folderToColorize = fold;
                 IconSearch();
-                GetIconBitmapAndStartColorizing();
+                ReadIconFileName();
                 // Passing true as fromToken keeps the window visible after a recolour picked from
                 // the panel.
                 ColorizeFolder(true, index > 0);

@@ -188,8 +188,8 @@ namespace FolderColorPicker.Tests.App
             Assert.True(pixel.R > 100 && pixel.G < 10 && pixel.B < 10, pixel.ToString());
             Assert.Contains("InfoTip=kept", File.ReadAllText(Path.Combine(folder, "desktop.ini")));
 
-            Assert.False(FolderService.ApplyIcon(folder, info));
-            Assert.True(FolderService.ApplyIcon(folder, applied));
+            Assert.False(FolderService.RemoveIcon(folder, info));
+            Assert.True(FolderService.RemoveIcon(folder, applied));
             DefaultIconRestorer.RemoveAttribute(folder);
             Assert.Equal(0, (int)(File.GetAttributes(folder) & FileAttributes.ReadOnly));
             Assert.Equal(FolderService.GetDefaultFolderInfo(), FolderService.GetFolderInfo(folder));
@@ -197,12 +197,12 @@ namespace FolderColorPicker.Tests.App
         }
 
         [Fact]
-        public void RemoveShellProcessArchiveDropsTheIconEntriesAndFile()
+        public void RemoveIconEntriesDropsTheIconEntriesAndFile()
         {
             MarkFolder("[.ShellClassInfo]\r\nIconResource=source.ico,0\r\n");
             FolderService.ApplyIcon(folder, FolderService.ExtractIcon(WriteSourceIcon(), 0), FolderService.GetFolderInfo(folder).Value);
 
-            Assert.True(FolderService.RemoveShellProcessArchive(folder, true));
+            Assert.True(FolderService.RemoveIconEntries(folder, true));
 
             Assert.False(File.Exists(Path.Combine(folder, FolderService.IconFileName)));
             Assert.False(File.Exists(Path.Combine(folder, "desktop.ini")));

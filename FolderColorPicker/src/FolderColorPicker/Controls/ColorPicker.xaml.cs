@@ -70,7 +70,7 @@ namespace FolderColorPicker.Controls
                             {
                                 SelectedColor = color;
                                 SelectedHsvColor = HsvColor.RgbToHsv(color);
-                                DrawSaturationSlider();
+                                DrawValueSlider();
                                 OnPropertyChanged("HexColor");
                             }
                         }
@@ -105,7 +105,7 @@ namespace FolderColorPicker.Controls
         {
             get
             {
-                return (System.Drawing.Color)GetValue(SelectedColorProperty); ;
+                return (System.Drawing.Color)GetValue(SelectedColorProperty);
             }
             set { SetValue(SelectedColorProperty, value); }
         }
@@ -118,7 +118,7 @@ namespace FolderColorPicker.Controls
         {
             get
             {
-                return (HsvColor)GetValue(SelectedHsvColorProperty); ;
+                return (HsvColor)GetValue(SelectedHsvColorProperty);
             }
             set { SetValue(SelectedHsvColorProperty, value); }
         }
@@ -251,7 +251,7 @@ namespace FolderColorPicker.Controls
 
             _pBitmap.UnlockBits(bmpdata);
         }
-        private void DrawSaturationSlider()
+        private void DrawValueSlider()
         {
             int width = 128;
             int height = 5;
@@ -278,8 +278,8 @@ namespace FolderColorPicker.Controls
             linearBrush.GradientStops = gsc;
 
             
-            saturationSlider.Width = width;
-            saturationSlider.Height = height;
+            valueSlider.Width = width;
+            valueSlider.Height = height;
 
             var rect = new System.Windows.Shapes.Rectangle {
                 Width = width,
@@ -305,7 +305,7 @@ namespace FolderColorPicker.Controls
             BitmapEncoder bmpEncoder = new BmpBitmapEncoder();
             bmpEncoder.Frames.Add(BitmapFrame.Create(bmp));
 
-            saturationSlider.Source = bmpEncoder.Frames[0];
+            valueSlider.Source = bmpEncoder.Frames[0];
         }
 
         private void ucColorPicker_Loaded(object sender, RoutedEventArgs e)
@@ -318,7 +318,7 @@ namespace FolderColorPicker.Controls
             PickRandomColor();
             // The slider is redrawn after the random colour is chosen so that its gradient uses
             // that hue and saturation.
-            DrawSaturationSlider();
+            DrawValueSlider();
         }
         public void PickRandomColor()
         {
@@ -390,7 +390,7 @@ namespace FolderColorPicker.Controls
                 Mode = BindingMode.OneWay
             };
             ((MainWindow)Application.Current.MainWindow).ColorNameInput.SetBinding(TextBox.TextProperty, binding);
-            DrawSaturationSlider();
+            DrawValueSlider();
             
         }
 
@@ -400,17 +400,17 @@ namespace FolderColorPicker.Controls
             _mouseDown = false;
         }
 
-        private void saturationSlider_MouseDown(object sender, MouseButtonEventArgs e)
+        private void valueSlider_MouseDown(object sender, MouseButtonEventArgs e)
         {
             _mouseDown2 = true;
-            saturationSlider.CaptureMouse();
+            valueSlider.CaptureMouse();
 
-            System.Windows.Point point = e.GetPosition(saturationSlider);
+            System.Windows.Point point = e.GetPosition(valueSlider);
 
             var x = point.X;
             // This maps the click position onto value 20..100, so the slider never produces a
             // value darker than 20. For example, x = 64 on a 128-wide slider gives 60.
-            x = (x / saturationSlider.ActualWidth) * 80 + 20;
+            x = (x / valueSlider.ActualWidth) * 80 + 20;
             SelectedHsvColor = new HsvColor(SelectedHsvColor.Hue, SelectedHsvColor.Saturation, x);
             SelectedColor = HsvColor.HsvToColor(SelectedHsvColor);
             HexColor = SelectedColor.R.ToString("X2") + SelectedColor.G.ToString("X2") + SelectedColor.B.ToString("X2");
@@ -423,31 +423,29 @@ namespace FolderColorPicker.Controls
             ((MainWindow)Application.Current.MainWindow).ColorNameInput.SetBinding(TextBox.TextProperty, binding);
         }
 
-        private void saturationSlider_MouseMove(object sender, MouseEventArgs e)
+        private void valueSlider_MouseMove(object sender, MouseEventArgs e)
         {
 
             if (_mouseDown2 == false) return;
 
-            bool mouseCaptured = saturationSlider.IsMouseCaptured;
-
-            System.Windows.Point point = e.GetPosition(saturationSlider);
+            System.Windows.Point point = e.GetPosition(valueSlider);
 
             var x = point.X;
 
             // Clamping keeps the dragged value inside 20..100 even when the captured mouse moves
             // past either end.
             if (x < 0) x = 0;
-            if (x > saturationSlider.ActualWidth) x = saturationSlider.ActualWidth;
+            if (x > valueSlider.ActualWidth) x = valueSlider.ActualWidth;
 
-            x = (x / saturationSlider.ActualWidth) * 80 + 20;
+            x = (x / valueSlider.ActualWidth) * 80 + 20;
             SelectedHsvColor = new HsvColor(SelectedHsvColor.Hue, SelectedHsvColor.Saturation, x);
             SelectedColor = HsvColor.HsvToColor(SelectedHsvColor);
             HexColor = SelectedColor.R.ToString("X2") + SelectedColor.G.ToString("X2") + SelectedColor.B.ToString("X2");
         }
 
-        private void saturationSlider_MouseUp(object sender, MouseButtonEventArgs e)
+        private void valueSlider_MouseUp(object sender, MouseButtonEventArgs e)
         {
-            saturationSlider.ReleaseMouseCapture();
+            valueSlider.ReleaseMouseCapture();
             _mouseDown2 = false;
         }
 
@@ -466,7 +464,7 @@ namespace FolderColorPicker.Controls
                     // HSV is derived from the RGB so that the wheel selector and the value
                     // indicator move to the preset.
                     SelectedHsvColor = HsvColor.RgbToHsv(color);
-                    DrawSaturationSlider();
+                    DrawValueSlider();
                     HexColor = SelectedColor.R.ToString("X2") + SelectedColor.G.ToString("X2") + SelectedColor.B.ToString("X2");
                     var binding = new Binding("SelectedColor")
                     {

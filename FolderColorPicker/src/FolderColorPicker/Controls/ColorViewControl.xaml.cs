@@ -85,22 +85,19 @@ namespace FolderColorPicker.Controls
             }
         }
 
-        /// <summary>
-        /// Despite its name, this event fires from the apply button's click.
-        /// </summary>
-        public event Action<ColorViewControl> DoubleClick;
+        public event Action<ColorViewControl> ApplyClick;
 
-        private void OnDoubleClick()
+        private void OnApplyClick()
         {
-            if (DoubleClick != null)
+            if (ApplyClick != null)
             {
-                DoubleClick(this);
+                ApplyClick(this);
             }
         }
 
         private void FolderApply_OnClick(object sender, RoutedEventArgs e)
         {
-            OnDoubleClick();
+            OnApplyClick();
         }
 
         private void FolderDelete_OnClick(object sender, RoutedEventArgs e)

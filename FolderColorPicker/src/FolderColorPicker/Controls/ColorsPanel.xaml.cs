@@ -139,7 +139,7 @@ namespace FolderColorPicker.Controls
                                 // drop its links to this panel.
                                 BindingOperations.ClearBinding(colorView, ColorViewControl.OriginalFolderIconBitmapProperty);
                                 colorView.RemoveInvoked -= OnColorViewRemoveInvoked;
-                                colorView.DoubleClick -= OnColorViewDoubleClick;
+                                colorView.ApplyClick -= OnColorViewApplyClick;
                                 ColorsWrapPanel.Children.RemoveAt(index);
                             }
                         }
@@ -158,7 +158,7 @@ namespace FolderColorPicker.Controls
                         {
                             BindingOperations.ClearBinding(colorView, ColorViewControl.OriginalFolderIconBitmapProperty);
                             colorView.RemoveInvoked -= OnColorViewRemoveInvoked;
-                            colorView.DoubleClick -= OnColorViewDoubleClick;
+                            colorView.ApplyClick -= OnColorViewApplyClick;
                             ColorsWrapPanel.Children.RemoveAt(index);
                         }
                     }
@@ -178,7 +178,7 @@ namespace FolderColorPicker.Controls
             };
 
             colorView.RemoveInvoked += OnColorViewRemoveInvoked;
-            colorView.DoubleClick += OnColorViewDoubleClick;
+            colorView.ApplyClick += OnColorViewApplyClick;
 
             var bitmapBinding = new Binding("OriginalFolderIconBitmap")
             {
@@ -195,7 +195,7 @@ namespace FolderColorPicker.Controls
         /// Applies a color only when activation and the license both pass, and each check is
         /// retried once after the activation window has been shown.
         /// </summary>
-        private void OnColorViewDoubleClick(ColorViewControl colorView)
+        private void OnColorViewApplyClick(ColorViewControl colorView)
         {
             if (!LicenseManager.Instance.IsActivated(
                 true))
@@ -244,7 +244,7 @@ namespace FolderColorPicker.Controls
                 ((App)Application.Current).AppInfo.ProductVersion
                 );
 
-            bool success = ((App)Application.Current).TrackMeasurement(measurement);
+            ((App)Application.Current).TrackMeasurement(measurement);
         }
 
         /// <summary>
@@ -283,7 +283,7 @@ namespace FolderColorPicker.Controls
                 ((App) Application.Current).AppInfo.ProductVersion
             );
 
-            bool success = ((App)Application.Current).TrackMeasurement(measurement);
+            ((App)Application.Current).TrackMeasurement(measurement);
         }
 
         /// <summary>

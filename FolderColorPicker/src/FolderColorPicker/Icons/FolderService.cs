@@ -85,7 +85,7 @@ namespace FolderColorPicker
         /// Takes the icon described by info off the folder: when desktop.ini points at it, its icon
         /// entries are removed, so the folder is back on the default icon. Answers whether it was.
         /// </summary>
-        public static bool ApplyIcon(string folder, FolderInfo info)
+        public static bool RemoveIcon(string folder, FolderInfo info)
         {
             if (GetFolderInfo(folder) != info) return false;
             return SetIconEntry(folder, null);
@@ -95,7 +95,7 @@ namespace FolderColorPicker
         /// Removes whatever icon entries desktop.ini still holds (for a folder Explorer already
         /// shows with the default icon) and, when deleteIconFile is set, the icon file written here.
         /// </summary>
-        public static bool RemoveShellProcessArchive(string folder, bool deleteIconFile)
+        public static bool RemoveIconEntries(string folder, bool deleteIconFile)
         {
             var removed = SetIconEntry(folder, null);
             var iconPath = Path.Combine(folder, IconFileName);

@@ -8,7 +8,7 @@ namespace ColorPalette
     /// <summary>
     /// Bindable base of the update window's view model.
     /// </summary>
-    public abstract class ActivationState : INotifyPropertyChanged
+    public abstract class UpdateViewModelBase : INotifyPropertyChanged
     {
         private string _windowTitle;
         private ImageSource _applicationIcon;
