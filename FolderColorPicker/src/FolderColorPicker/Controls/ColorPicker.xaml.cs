@@ -27,8 +27,8 @@ namespace FolderColorPicker.Controls
         private BitmapSource _pSaturationMapSource;
         private System.Drawing.Bitmap _pSaturationBitmap;
 
-        private bool _mouseDown;
-        private bool _mouseDown2;
+        private bool _paletteMouseDown;
+        private bool _valueSliderMouseDown;
 
         private String hexColor = "FFFFFF";
         public ColorPicker()
@@ -332,7 +332,7 @@ namespace FolderColorPicker.Controls
 
         private void imgPalette_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            _mouseDown = true;
+            _paletteMouseDown = true;
             // Capturing the mouse lets a drag keep updating after the pointer leaves the image,
             // until the button is released.
             paletteImage.CaptureMouse();
@@ -344,7 +344,7 @@ namespace FolderColorPicker.Controls
 
         private void imgPalette_MouseMove(object sender, MouseEventArgs e)
         {
-            if (!_mouseDown) return;
+            if (!_paletteMouseDown) return;
 
             System.Windows.Point point = e.GetPosition(paletteImage);
 
@@ -397,12 +397,12 @@ namespace FolderColorPicker.Controls
         private void imgPalette_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             paletteImage.ReleaseMouseCapture();
-            _mouseDown = false;
+            _paletteMouseDown = false;
         }
 
         private void valueSlider_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            _mouseDown2 = true;
+            _valueSliderMouseDown = true;
             valueSlider.CaptureMouse();
 
             System.Windows.Point point = e.GetPosition(valueSlider);
@@ -426,7 +426,7 @@ namespace FolderColorPicker.Controls
         private void valueSlider_MouseMove(object sender, MouseEventArgs e)
         {
 
-            if (_mouseDown2 == false) return;
+            if (_valueSliderMouseDown == false) return;
 
             System.Windows.Point point = e.GetPosition(valueSlider);
 
@@ -446,7 +446,7 @@ namespace FolderColorPicker.Controls
         private void valueSlider_MouseUp(object sender, MouseButtonEventArgs e)
         {
             valueSlider.ReleaseMouseCapture();
-            _mouseDown2 = false;
+            _valueSliderMouseDown = false;
         }
 
         private void BtnPresetClick(object sender, RoutedEventArgs e)
